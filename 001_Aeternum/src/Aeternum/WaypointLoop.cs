@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using IxteTia.Escapement.Components;
+using IxteTia.Escapement.Utility;
+
+namespace IxteTia.Aeternum {
+	internal class WaypointLoop : Path {
+		private List<Vector2> nodes;
+		private Ease easing;
+		private int currentSegment;
+
+		public override bool IsComplete {
+			get {
+				return false;
+			}
+		}
+
+		public override float Direction {
+			get {
+				return 0;
+			}
+		}
+
+		public override Vector2 Position {
+			get {
+				if(Amount == 0 && currentSegment == 0) {
+					return nodes[0];
+				}
+				else {
+					nodes.Add(nodes[0]);
+
+					int one = currentSegment - 2, two = currentSegment - 1, three = currentSegment, four = currentSegment + 1;
+					if(one < 0) one += nodes.Count - 1;
+					else if(one >= nodes.Count - 1) one -= nodes.Count - 1;
+					if(two < 0) two += nodes.Count - 1;
+					else if(two >= nodes.Count - 1) two -= nodes.Count - 1;
+					if(three < 0) three += nodes.Count - 1;
+					else if(three >= nodes.Count - 1) three -= nodes.Count - 1;
+					if(four < 0) four += nodes.Count - 1;
+					else if(four >= nodes.Count - 1) four -= nodes.Count - 1;
+					var vector = Vector2.CatmullRom(nodes[one], nodes[two], nodes[three], nodes[four], Easing.Transform(easing, Amount));
+					nodes.RemoveAt(nodes.Count - 1);
+					return vector;
+				}
+			}
+		}
+
+		public WaypointLoop() {
+			nodes = new List<Vector2>();
+			easing = Ease.Linear;
+		}
+		public WaypointLoop(IEnumerable<Vector2> nodes) {
+			this.nodes = new List<Vector2>(nodes);
+			easing = Ease.Linear;
+		}
+		public WaypointLoop(Ease easing, IEnumerable<Vector2> nodes) {
+			this.nodes = new List<Vector2>(nodes);
+			this.easing = easing;
+		}
+		public WaypointLoop(Ease easing, params Vector2[] nodes) {
+			this.nodes = new List<Vector2>(nodes);
+			this.easing = easing;
+		}
+
+		public override void Next(float time) {
+			base.Next(time);
+			currentSegment = (currentSegment + 1) % nodes.Count;
+		}
+		public override Path Clone(Path existingInstance) {
+			var clone = existingInstance as WaypointLoop ?? new WaypointLoop();
+			clone.easing = easing;
+			for(int i = 0; i < nodes.Count; i++)
+				clone.nodes.Add(nodes[i]);
+			base.Clone(clone);
+			return clone;
+		}
+	}
+}

@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using IxteTia.Escapement;
+using IxteTia.Escapement.Audio;
+using IxteTia.Escapement.Collections;
+using IxteTia.Escapement.Components;
+using IxteTia.Escapement.Input;
+using IxteTia.Escapement.Utility;
+
+namespace IxteTia.Aeternum
+{
+	internal class RecordsScene : IxteTia.Escapement.Scene
+	{
+		private IxteTia.Escapement.Components.Sprite backgroundFade;
+		private IxteTia.Escapement.Entity background;
+		private IxteTia.Escapement.Components.BorderedSprite backgroundTexture;
+
+		private IxteTia.Escapement.Components.Text modeText;
+		private IxteTia.Escapement.Components.Text difficultyText;
+		private PadButton modeBack;
+		private PadButton modeForward;
+		private PadButton diffBack;
+		private PadButton diffForward;
+
+		private System.Collections.Generic.List<Record> records;
+
+		private System.Collections.Generic.List<IxteTia.Aeternum.GameMode> modes = new System.Collections.Generic.List<IxteTia.Aeternum.GameMode>() {
+			GameMode.Normal, GameMode.Arcade, GameMode.Pacifist };
+		private System.Collections.Generic.List<System.String> modeNames = new System.Collections.Generic.List<System.String>() {
+			"Normal", "Arcade", "Pacifist" };
+		private System.Collections.Generic.List<IxteTia.Aeternum.GameDifficulty> difficulties = new System.Collections.Generic.List<IxteTia.Aeternum.GameDifficulty>() {
+			GameDifficulty.Normal, GameDifficulty.Hard, GameDifficulty.Demonic, GameDifficulty.Lunatic };
+		private System.Collections.Generic.List<System.String> difficultyNames = new System.Collections.Generic.List<System.String>() {
+			"Normal", "Hard", "Demonic", "Lunatic" };
+
+		private int currentMode;
+		private int currentDifficulty;
+
+		private int highlightMode;
+		private int highlightDiff;
+		private int highlightRecord;
+
+		public RecordsScene (GameMode mode, GameDifficulty difficulty, int index) 
+			: this ()
+		{
+			highlightMode = (int)mode;
+			highlightDiff = (int)difficulty;
+			highlightRecord = index;
+
+			this.currentMode = this.modes.IndexOf (mode);
+			this.currentDifficulty = this.difficulties.IndexOf (difficulty);
+		}
+
+
+		public RecordsScene ()
+		{
+			highlightMode = -1;
+			highlightDiff = -1;
+			highlightRecord = -1;
+
+			TransitionOnTime = TimeSpan.FromSeconds(0.5);
+			TransitionOffTime = TimeSpan.FromSeconds(0.5);
+
+			this.backgroundFade = new Escapement.Components.Sprite(Screen.WhiteBox, new Vector2(0f, 0f))
+			{
+				Depth = -1000,
+				Scale = new Vector2(640f, 360f),
+				Color = Color.Transparent
+			};
+
+			background = new Entity ()
+			{
+				Position = PixelsToMeters(640, 0),
+				Color = Color.Transparent,
+			};
+			background.Add(backgroundTexture = new Escapement.Components.BorderedSprite(Fonts.TextboxTexture, new Vector2(560f, 0f))
+				{
+					Position = PixelsToMeters(0, 160),
+					Color = Fonts.WindowColor,
+					TextureBorderWidth = 32,
+					Size = new Vector2(1120, 500),
+					Sides = BorderedSpriteSides.Bottom | BorderedSpriteSides.Left | BorderedSpriteSides.Top | BorderedSpriteSides.Right,
+					SpriteBorderWidth = PixelsToMeters(32),
+				});
+			background.Add (modeText = new Text (Fonts.TitleFont, "") {
+				Position = PixelsToMeters (0, 70),
+				HorizontalAlign = HorizontalAlign.Center,
+				VerticalAlign = VerticalAlign.Bottom,
+			});
+			background.Add (modeBack = new PadButton (Buttons.LeftShoulder) {
+				Position = PixelsToMeters (-150, 75),
+			});
+			background.Add (modeForward = new PadButton (Buttons.RightShoulder) {
+				Position = PixelsToMeters (150, 75),
+			});
+			background.Add (difficultyText = new Text (Fonts.TitleFont, "") {
+				Position = PixelsToMeters (0, 140),
+				HorizontalAlign = HorizontalAlign.Center,
+				VerticalAlign = VerticalAlign.Bottom,
+			});
+			background.Add (diffBack = new PadButton (Buttons.DPadLeft) {
+				Position = PixelsToMeters (-150, 145),
+			});
+			background.Add (diffForward = new PadButton (Buttons.DPadRight) {
+				Position = PixelsToMeters (150, 145),
+			});
+
+			records = new System.Collections.Generic.List<Record> (10);
+			for (System.Int32 i = 0; i < 10; i++)
+			{
+				var record = new Record (i) {
+					Position = PixelsToMeters (160, i * 45 + 185),
+				};
+				records.Add (record);
+			}
+
+		}
+
+		public override void Begin()
+		{
+			base.Begin ();
+
+			MainCamera.Position = PixelsToMeters (640, 360);
+
+			MainLayer.Add(backgroundFade);
+			Add(background);
+			MainLayer.Add (backgroundTexture);
+			MainLayer.Add (modeText);
+			MainLayer.Add (modeBack);
+			MainLayer.Add (modeForward);
+			MainLayer.Add (difficultyText);
+			MainLayer.Add (diffBack);
+			MainLayer.Add (diffForward);
+
+			for (System.Int32 i = 0; i < 10; i++)
+			{
+				Add (records [i]);
+			}
+
+			this.UpdateRecordsView ();
+		}
+
+		public override void HandleInput ()
+		{
+			if (InputManager.IsActionPressed("MenuCancel", PlayerIndex.Value))
+			{
+				ExitScene();
+			}
+
+			if (InputManager.IsButtonTriggered(Buttons.LeftShoulder, PlayerIndex.Value))
+			{
+				AudioManager.PlayCue("MenuUp");
+				modeBack.PressButton ();
+				currentMode--;
+				if (currentMode < 0)
+					currentMode = modes.Count - 1;
+				UpdateRecordsView ();
+				return;
+			}
+			if (InputManager.IsButtonTriggered(Buttons.RightShoulder, PlayerIndex.Value))
+			{
+				AudioManager.PlayCue("MenuDown");
+				modeForward.PressButton ();
+				currentMode++;
+				if (currentMode >= modes.Count)
+					currentMode = 0;
+				UpdateRecordsView ();
+				return;
+			}
+
+			if (InputManager.IsActionTriggered("MenuLeft", PlayerIndex.Value))
+			{
+				AudioManager.PlayCue("MenuChoose");
+				diffBack.PressButton ();
+				currentDifficulty--;
+				if (currentDifficulty < 0)
+					currentDifficulty = difficulties.Count - 1;
+				UpdateRecordsView ();
+				return;
+			}
+			if (InputManager.IsActionTriggered("MenuRight", PlayerIndex.Value))
+			{
+
+				AudioManager.PlayCue("MenuChoose");
+				diffForward.PressButton ();
+				currentDifficulty++;
+				if (currentDifficulty >= difficulties.Count)
+					currentDifficulty = 0;
+				UpdateRecordsView ();
+				return;
+			}
+		}
+
+		private void UpdateRecordsView ()
+		{
+			modeText.SetText (modeNames [currentMode]);
+			difficultyText.SetText (difficultyNames [currentDifficulty]);
+
+			GameMode mode = modes [currentMode];
+			GameDifficulty difficulty = difficulties [currentDifficulty];
+
+			if (!ScoreManager.Records.ContainsKey ((int)mode))
+				ScoreManager.InitializeMode (mode);
+
+			for (System.Int32 i = 0; i < 10; i++)
+			{
+				ScoreRecord record = ScoreManager.Records [(int)mode] [(int)difficulty] [i];
+
+				records [i].Set (record.Name, record.Score, record.Stage, record.Continues);
+
+				if (highlightMode == currentMode &&
+				    highlightDiff == currentDifficulty &&
+				    highlightRecord == i) {
+					records [i].SetColor (Color.Orange);
+				} else {
+					records [i].SetColor (Color.White);
+				}
+			}
+		}
+
+		public override void Draw()
+		{
+			backgroundFade.Color = Color.Black * 0.5f * (1f - TransitionPosition);
+			background.Color = Color.White * Easing.Transform (Ease.BackOut, 1 - TransitionPosition);
+			for (System.Int32 i = 0; i < 10; i++)
+			{
+				records [i].Color = Color.White * Easing.Transform (Ease.ExpoOut, 1 - TransitionPosition);
+			}
+			base.Draw ();
+		}
+	}
+}

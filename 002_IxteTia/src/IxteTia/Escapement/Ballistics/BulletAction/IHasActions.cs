@@ -1,0 +1,7 @@
+namespace IxteTia.Escapement.Ballistics.BulletAction
+{
+    public interface IHasActions
+    {
+        Actions Actions { get; }
+    }
+}

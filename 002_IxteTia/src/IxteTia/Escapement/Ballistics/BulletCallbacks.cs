@@ -1,0 +1,5 @@
+namespace IxteTia.Escapement.Ballistics
+{
+    public delegate void BulletCallback(Bullet bullet);
+    public delegate void BulletDestroyCallback(Bullet bullet, bool triggerPowerup);
+}

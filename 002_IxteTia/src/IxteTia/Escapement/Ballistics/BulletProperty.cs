@@ -1,0 +1,8 @@
+namespace IxteTia.Escapement.Ballistics
+{
+    public enum BulletProperty
+    {
+        Speed,
+        Direction
+    }
+}

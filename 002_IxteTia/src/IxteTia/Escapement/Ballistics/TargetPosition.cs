@@ -1,0 +1,6 @@
+using Microsoft.Xna.Framework;
+
+namespace IxteTia.Escapement.Ballistics
+{
+    public delegate Vector2 TargetPositionDelegate(IBullet source);
+}

@@ -1,0 +1,8 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace IxteTia.Escapement.Components
+{
+    public enum InterpolatorMode { Once, Persist, Loop, Bounce }
+}

@@ -1,0 +1,9 @@
+namespace IxteTia.Escapement.Components
+{
+    public enum HorizontalAlign
+    {
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxteTia.Escapement.Components
+{
+    public enum VerticalAlign
+    {
+        Top,
+        Middle,
+        Bottom,
+        Baseline
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace IxteTia.Escapement
+{
+    public enum BackBufferFormat
+    {
+        Full,
+        Half,
+        Quarter,
+    }
+}

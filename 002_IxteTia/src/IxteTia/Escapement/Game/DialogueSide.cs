@@ -1,0 +1,8 @@
+namespace IxteTia.Escapement.Game
+{
+    public enum DialogueSide
+    {
+        Left,
+        Right,
+    }
+}

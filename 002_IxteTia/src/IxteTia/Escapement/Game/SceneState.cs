@@ -1,0 +1,10 @@
+namespace IxteTia.Escapement
+{
+    public enum SceneState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
+}

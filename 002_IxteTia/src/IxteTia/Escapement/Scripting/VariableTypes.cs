@@ -1,0 +1,4 @@
+namespace IxteTia.Escapement.Utility
+{
+    public delegate float ExpressionVariable();
+}
