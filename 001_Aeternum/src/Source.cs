@@ -22,7 +22,11 @@ namespace IxteTia.Aeternum {
 		// Dead characters do nothing.	
 		Dead,
 		// TimedOut characters have their timers expire, which should be treated differntly ingame.
-		TimedOut
+		TimedOut,
+		// Invalid characters are not in play (nothing to show, e.g. the player's hitbox).
+		Invalid,
+		// Pending is the name Character and Enemy test for Spawning.
+		Pending = Spawning
 	}
 
 	public enum Collision {
@@ -51,11 +55,6 @@ namespace IxteTia.Aeternum {
 		Test
 	}
 	
-	public enum MenuDirection {
-		Vertical,
-		Horizontal
-	}
-
 	internal delegate void MenuEntryHandler( MenuEntry entry );
 	
 	internal enum PowerupType {
@@ -74,11 +73,6 @@ namespace IxteTia.Aeternum {
 		Stage4,
 		Stage5,
 		StageTest
-	}
-	
-	internal enum WaitMode {
-		Pre,
-		Post
 	}
 	#endregion
 }

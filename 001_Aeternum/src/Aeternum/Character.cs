@@ -15,7 +15,7 @@ namespace IxteTia.Aeternum {
 		float direction, oldDirection;
 		Vector2 oldPosition;
 
-		bool autoFireEnabled;
+		bool autoFireEnabled, autoFireSuppressible;
 		BulletDefinition autoFireBullet;
 		float autoFireRate, autoFireTimer;
 
@@ -116,7 +116,7 @@ namespace IxteTia.Aeternum {
 			}
 
 			// Handle auto fire (if necessary)
-			if (this.State == CharacterState.Active && autoFireEnabled && autoFireBullet != null) {
+			if (this.State == CharacterState.Active && autoFireEnabled && autoFireBullet != null && !(autoFireSuppressible && !Session.Player.IsActive)) {
 				float scaledTimer = (autoFireTimer + Scene.Elapsed);
 				float count = -autoFireTimer;
 
@@ -133,11 +133,12 @@ namespace IxteTia.Aeternum {
 			}
 		}
 
-		public void SetAutoFire(float rate, BulletDefinition bullet, bool start, bool immediate) {
+		public void SetAutoFire(float rate, BulletDefinition bullet, bool start = true, bool immediate = false, bool suppressible = false) {
 			autoFireBullet = bullet;
 			autoFireRate = MathHelper.Max(0.001f, rate);
 			autoFireTimer = immediate ? autoFireRate : 0.0f;
 			autoFireEnabled = start;
+			autoFireSuppressible = suppressible;
 		}
 
 		public void PlayAutoFire() {

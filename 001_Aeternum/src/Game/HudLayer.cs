@@ -69,16 +69,15 @@ namespace IxteTia.Aeternum
 
             hudBackground = new Entity
             {
-                vignette = new Sprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\vignette"))
+                (vignette = new Sprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\vignette"))
                 {
                     Color = VignetteColor
-                }
+                })
             };
 
-            hud = new Entity
+            hud = new Entity(Global.PixelsToMeters(640, -60))
             {
-                Position = Global.PixelsToMeters(640, -60),
-                hudbg = new BorderedSprite(Fonts.TextboxTexture)
+                (hudbg = new BorderedSprite(Fonts.TextboxTexture)
                 {
                     Color = Fonts.WindowColor * 0.6f,
                     TextureBorderWidth = 32,
@@ -86,67 +85,67 @@ namespace IxteTia.Aeternum
                     Origin = new Vector2(1212 / 2f, 20),
                     Sides = BorderedSpriteSides.Top | BorderedSpriteSides.Right | BorderedSpriteSides.Bottom,
                     SpriteBorderWidth = Global.PixelsToMeters(32)
-                },
-                powerLabel = new Sprite(spr)
+                }),
+                (powerLabel = new Sprite(spr)
                 {
                     Position = Global.PixelsToMeters(-570, 2),
                     SourceRectangle = new Rectangle(0, 0, 128, 32)
-                },
-                powerText = new Text(Fonts.MenuFont, "400")
+                }),
+                (powerText = new Text(Fonts.MenuFont, "400")
                 {
                     HorizontalAlign = HorizontalAlign.Right,
                     VerticalAlign = VerticalAlign.Middle,
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-410, 27),
-                },
-                livesLabel = new Sprite(spr)
+                }),
+                (livesLabel = new Sprite(spr)
                 {
                     Position = Global.PixelsToMeters(-380, 2),
                     SourceRectangle = new Rectangle(0, 32, 128, 32)
-                },
-                livesText = new Text(Fonts.MenuFont, "8")
+                }),
+                (livesText = new Text(Fonts.MenuFont, "8")
                 {
                     HorizontalAlign = HorizontalAlign.Right,
                     VerticalAlign = VerticalAlign.Middle,
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-260, 27),
-                },
-                grazeLabel = new Sprite(spr)
+                }),
+                (grazeLabel = new Sprite(spr)
                 {
                     Position = Global.PixelsToMeters(-210, 2),
                     SourceRectangle = new Rectangle(256, 0, 128, 32)
-                },
-                grazeText = new Text(Fonts.MenuFont, "10,000")
+                }),
+                (grazeText = new Text(Fonts.MenuFont, "10,000")
                 {
                     HorizontalAlign = HorizontalAlign.Right,
                     VerticalAlign = VerticalAlign.Middle,
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-20, 27),
-                },
-                hiScoreLabel = new Sprite(spr)
+                }),
+                (hiScoreLabel = new Sprite(spr)
                 {
                     Position = Global.PixelsToMeters(10, 2),
                     SourceRectangle = new Rectangle(128, 0, 128, 32)
-                },
-                hiScoreText = new Text(Fonts.MenuFont, "0")
+                }),
+                (hiScoreText = new Text(Fonts.MenuFont, "0")
                 {
                     HorizontalAlign = HorizontalAlign.Right,
                     VerticalAlign = VerticalAlign.Middle,
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(305, 27),
-                },
-                scoreLabel = new Sprite(spr)
+                }),
+                (scoreLabel = new Sprite(spr)
                 {
                     Position = Global.PixelsToMeters(325, 2),
                     SourceRectangle = new Rectangle(128, 32, 128, 32)
-                },
-                scoreText = new Text(Fonts.MenuFont, "0")
+                }),
+                (scoreText = new Text(Fonts.MenuFont, "0")
                 {
                     HorizontalAlign = HorizontalAlign.Right,
                     VerticalAlign = VerticalAlign.Middle,
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(575, 27),
-                }
+                })
             };
 
             bossMarker = new Sprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\marker"))
@@ -154,25 +153,24 @@ namespace IxteTia.Aeternum
                 Origin = new Vector2(0, 32)
             };
 
-            bossHealth = new Entity
+            bossHealth = new Entity(Global.PixelsToMeters(135, 746))
             {
-                Position = Global.PixelsToMeters(135, 746),
-                bossHealthBar = new ScrollingSprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\healthbar"), new Vector2(0, 8))
+                (bossHealthBar = new ScrollingSprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\healthbar"), new Vector2(0, 8))
                 {
                     SamplerState = SamplerState.LinearWrap,
                     ScrollRate = new Vector2(-2, 0),
                     SourceRectangle = new Rectangle(0, 0, 1100, 16),
                     Color = Color.Red
-                },
+                }),
 
-                bossHealthChrome = new BorderedSprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\healthbarchrome"), new Vector2())
+                (bossHealthChrome = new BorderedSprite(AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\healthbarchrome"), new Vector2())
                 {
                     TextureBorderWidth = 16,
                     Size = new Vector2(1116, 32),
                     Origin = new Vector2(8, 16),
                     Sides = BorderedSpriteSides.Top | BorderedSpriteSides.Bottom | BorderedSpriteSides.Left | BorderedSpriteSides.Right,
                     SpriteBorderWidth = Global.PixelsToMeters(16)
-                }
+                })
             };
 
             bossName = new Text(Fonts.TitleFont, 40)
@@ -182,120 +180,116 @@ namespace IxteTia.Aeternum
                 Color = Color.Transparent
             };
 
-            bossTimer = new Entity
+            bossTimer = new Entity(Global.PixelsToMeters(50, 640 + 50))
             {
-                Position = Global.PixelsToMeters(50, 640 + 50),
-                Color = Color.Transparent,
-
-                bossTimeMajor = new Text(Fonts.MenuFont, "99")
+                (bossTimeMajor = new Text(Fonts.MenuFont, "99")
                 {
                     HorizontalAlign = HorizontalAlign.Center,
                     VerticalAlign = VerticalAlign.Top
-                },
-                bossTimeMinor = new Text(Fonts.MenuFont, "99")
+                }),
+                (bossTimeMinor = new Text(Fonts.MenuFont, "99")
                 {
                     HorizontalAlign = HorizontalAlign.Center,
                     VerticalAlign = VerticalAlign.Top,
                     Position = Global.PixelsToMeters(55, 5),
                     Scale = new Vector2(0.6f)
-                }
+                })
             };
+            bossTimer.Color = Color.Transparent;
 
             // stage
 
             stageIdentity = new Entity
             {
-                stageIdentityBg = new Sprite(Screen.WhiteBox, new Vector2(0, 0.75f))
+                (stageIdentityBg = new Sprite(Screen.WhiteBox, new Vector2(0, 0.75f))
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(0, 240),
                     Scale = new Vector2(640, 32),
                     Color = Color.Transparent
-                },
-                stageTitleDescription = new Sprite(spr)
+                }),
+                (stageTitleDescription = new Sprite(spr)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(213, 252),
                     Color = Color.Transparent,
                     SourceRectangle = new Rectangle(0, 124, 512, 40)
-                }
+                })
             };
 
-            stageTitle = new Entity
+            stageTitle = new Entity(Global.PixelsToMeters(213, 240))
             {
-                Position = Global.PixelsToMeters(213, 240),
-                Color = Color.Transparent,
-                stageTitleName = new Sprite(spr)
+                (stageTitleName = new Sprite(spr)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(0, -34),
                     SourceRectangle = new Rectangle(0, 64, 120, 60)
-                },
-                stageTitleNumber = new Sprite(spr)
+                }),
+                (stageTitleNumber = new Sprite(spr)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(130, -34),
                     SourceRectangle = new Rectangle(120, 64, 33, 60)
-                }
+                })
             };
+            stageTitle.Color = Color.Transparent;
 
             // extend
 
             extend = new Entity
             {
-                extendLabel = new Sprite(spr, new Vector2(64, 37 / 2))
+                (extendLabel = new Sprite(spr, new Vector2(64, 37 / 2))
                 {
                     IsVisible = false,
                     Color = Color.Transparent,
                     SourceRectangle = new Rectangle(256, 32, 128, 37)
-                }
+                })
             };
 
             // bonus
 
-            bonus = new Entity
+            bonus = new Entity(Global.PixelsToMeters(640, 200))
             {
-                Position = Global.PixelsToMeters(640, 200),
-                bonusLabel = new Text(Fonts.TitleFont, "")
+                (bonusLabel = new Text(Fonts.TitleFont, "")
                 {
                     IsVisible = false,
                     Scale = new Vector2(0.8f),
                     Color = Color.Transparent,
                     HorizontalAlign = HorizontalAlign.Center,
                     VerticalAlign = VerticalAlign.Middle
-                }
+                })
             };
 
             // final
-            AddComponent(vignette);
+            Add(vignette);
 
-            AddComponent(bossMarker);
+            Add(bossMarker);
 
-            AddComponent(hudbg);
-            AddComponent(stageIdentityBg);
-            AddComponent(bossHealthBar);
-            AddComponent(bossHealthChrome);
+            Add(hudbg);
+            Add(stageIdentityBg);
+            Add(bossHealthBar);
+            Add(bossHealthChrome);
 
-            AddComponent(powerText);
-            AddComponent(livesText);
-            AddComponent(grazeText);
-            AddComponent(hiScoreText);
-            AddComponent(scoreText);
-            AddComponent(bossName);
-            AddComponent(bossTimeMinor);
-            AddComponent(bossTimeMajor);
+            Add(powerText);
+            Add(livesText);
+            Add(grazeText);
+            Add(hiScoreText);
+            Add(scoreText);
+            Add(bossName);
+            Add(bossTimeMinor);
+            Add(bossTimeMajor);
 
-            AddComponent(stageTitleDescription);
-            AddComponent(stageTitleName);
-            AddComponent(stageTitleNumber);
+            Add(stageTitleDescription);
+            Add(stageTitleName);
+            Add(stageTitleNumber);
 
-            AddComponent(powerLabel);
-            AddComponent(livesLabel);
-            AddComponent(grazeLabel);
-            AddComponent(hiScoreLabel);
-            AddComponent(scoreLabel);
-            AddComponent(extendLabel);
-            AddComponent(bonusLabel);
+            Add(powerLabel);
+            Add(livesLabel);
+            Add(grazeLabel);
+            Add(hiScoreLabel);
+            Add(scoreLabel);
+            Add(extendLabel);
+            Add(bonusLabel);
         }
 
         public override void Added()

@@ -12,6 +12,7 @@ using IxteTia.Escapement.Particles;
 using IxteTia.Escapement.Rendering;
 using IxteTia.Escapement.Scripting;
 using IxteTia.Escapement.Utility;
+using Range = IxteTia.Escapement.Utility.Range;
 using IxteTia.Escapement.Audio;
 using CommandInstruction = IxteTia.Escapement.Scripting.WaitForCommand;
 
@@ -825,7 +826,7 @@ namespace IxteTia.Aeternum {
 			instance.isBossBattle = false;
 		}
 
-		public static void SetBossPhase( int health, float time, bool special ) {
+		public static void SetBossPhase( int health, float time, bool special = false ) {
 			instance.isBonusFailed = false;
 			instance.currentBoss.NoClip = false;
 			instance.currentBoss.SetHealth( health );
@@ -840,7 +841,7 @@ namespace IxteTia.Aeternum {
 			instance.currentBoss.Spawn();
 		}
 
-		public static void EndBossPhase( bool clearBullets ) {
+		public static void EndBossPhase( bool clearBullets = true ) {
 			Session.CurrentBoss.ClearAutoFire();
 			BulletManager.Clear( Owner.Displaced, false );
 			BulletManager.Clear( Owner.Hostile, clearBullets && ( instance.currentBoss.State != CharacterState.TimedOut ) );
@@ -849,7 +850,7 @@ namespace IxteTia.Aeternum {
 			}
 		}
 
-		public static void EndBossPhase( int stage, bool clearBullets ) {
+		public static void EndBossPhase( int stage, bool clearBullets = true ) {
 			if ( instance.isBonusFailed || instance.currentBoss.State == CharacterState.TimedOut ) {
 				HudLayer.SetBonus( "Bonus Failed" );
 			} else {

@@ -45,6 +45,17 @@ namespace IxteTia.Escapement.Ballistics
 
         #endregion
 
+        // A bare number or expression (no "Type," prefix) is an absolute value.
+        public static implicit operator BulletValue(float value)
+        {
+            return new BulletValue(BulletValueType.Absolute, value);
+        }
+
+        public static implicit operator BulletValue(string expression)
+        {
+            return new BulletValue(BulletValueType.Absolute, (Expression)expression);
+        }
+
         #region Methods.
 
         public float GetValue(IBullet bullet, BulletProperty property, float mu)

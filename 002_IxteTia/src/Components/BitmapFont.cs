@@ -67,9 +67,6 @@ namespace IxteTia.Escapement.Components
             Texture = null;
         }
 
-        public enum HorizontalAlign { Left, Center, Right };
-        public enum VerticalAlign  { Top, Middle, Bottom };
-
         public sealed class BitmapFontReader : ContentTypeReader<BitmapFont>
         {
             protected override BitmapFont Read(ContentReader input, BitmapFont existingInstance)

@@ -85,13 +85,13 @@ namespace IxteTia.Escapement.Components
 		/// Horizontal alignment
 		/// </summary>
 		[ContentSerializer(Optional = true)]
-        public BitmapFont.HorizontalAlign HorizontalAlign { get { return horizontalAlign; } set { horizontalAlign = value; } }
+        public HorizontalAlign HorizontalAlign { get { return horizontalAlign; } set { horizontalAlign = value; } }
 
         /// <summary>
 		/// Vertical alignment
 		/// </summary>
 		[ContentSerializer(Optional = true)]
-        public BitmapFont.VerticalAlign VerticalAlign { get { return verticalAlign; } set { verticalAlign = value; } }
+        public VerticalAlign VerticalAlign { get { return verticalAlign; } set { verticalAlign = value; } }
 
         /// <summary>
 		/// String representation of Text StringBuilder.
@@ -108,8 +108,8 @@ namespace IxteTia.Escapement.Components
         [ContentSerializerIgnore]
         public BitmapFont Font { get { return font; } set { font = value; } }
         BitmapFont font;
-        BitmapFont.HorizontalAlign horizontalAlign;
-        BitmapFont.VerticalAlign verticalAlign;
+        HorizontalAlign horizontalAlign;
+        VerticalAlign verticalAlign;
 
 		/// <summary>
 		/// Measured size of the current text.

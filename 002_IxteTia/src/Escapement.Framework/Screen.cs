@@ -171,13 +171,14 @@ namespace IxteTia.Escapement
             fullscreenVertices[2].Color = Color.White;
             fullscreenVertices[3].Color = Color.White;
 
+            // MonoGame's Apply resets Textures[1] of an effect that samples it (XNA's did not), so bind after it.
+            effect.CurrentTechnique.Passes[0].Apply();
+
             GraphicsDevice.BlendState = BlendState.AlphaBlend;
             GraphicsDevice.SamplerStates[0] = SamplerState.LinearClamp;
             GraphicsDevice.SamplerStates[1] = SamplerState.LinearClamp;
             GraphicsDevice.Textures[0] = texture1;
             GraphicsDevice.Textures[1] = texture2;
-
-            effect.CurrentTechnique.Passes[0].Apply();
 
             GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, fullscreenVertices, 0, 2);
         }

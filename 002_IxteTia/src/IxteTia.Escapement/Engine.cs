@@ -8,7 +8,7 @@ using IxteTia.Escapement.Rendering;
 using System.Collections.ObjectModel;
 
 namespace IxteTia.Escapement {
-    public class Engine : Game {
+    public class Engine : Microsoft.Xna.Framework.Game {
         /// <summary>
         /// Singleton engine instance.
         /// </summary>
@@ -119,7 +119,7 @@ namespace IxteTia.Escapement {
             Screen.EndFrame();
         }
 
-        public static Scene AddScene(Scene scene, PlayerIndex? playerIndex) {
+        public static Scene AddScene(Scene scene, PlayerIndex? playerIndex = null) {
             scene.PlayerIndex = playerIndex;
             scene.Begin();
             Instance.scenes.Add(scene);

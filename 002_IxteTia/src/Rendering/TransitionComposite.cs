@@ -59,7 +59,7 @@ namespace IxteTia.Escapement.Rendering
             {
                 if (renderTarget == null)
                 {
-                    this.renderTarget = Engine.CreateRenderTarget(Rendering.BackBufferFormat.Full);
+                    this.renderTarget = Engine.CreateRenderTarget(BackBufferFormat.Full);
                 }
 
                 Engine.Instance.GraphicsDevice.SetRenderTarget(renderTarget);

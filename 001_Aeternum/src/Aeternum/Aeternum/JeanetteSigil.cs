@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
-using IxteTia.Escapement.Coroutines;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Utility;
 

@@ -5,6 +5,7 @@ using IxteTia.Escapement;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Particles;
 using IxteTia.Escapement.Utility;
+using Range = IxteTia.Escapement.Utility.Range;
 
 namespace IxteTia.Aeternum
 {

@@ -10,10 +10,8 @@ using Microsoft.Xna.Framework.Media;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Audio;
 using IxteTia.Escapement.Ballistics;
-using IxteTia.Escapement.Collision;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Input;
-using IxteTia.Escapement.Input.Events;
 using IxteTia.Escapement.Scripting;
 using IxteTia.Escapement.Utility;
 

@@ -5,7 +5,6 @@ using IxteTia.Escapement;
 using IxteTia.Escapement.Audio;
 using IxteTia.Escapement.Ballistics;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Components.Interpolator;
 using IxteTia.Escapement.Game;
 using IxteTia.Escapement.Rendering;
 using IxteTia.Escapement.Scripting;

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Particles;
 using IxteTia.Escapement.Utility;
+using Range = IxteTia.Escapement.Utility.Range;
 using IxteTia.Escapement.Ballistics;
 
 namespace IxteTia.Aeternum

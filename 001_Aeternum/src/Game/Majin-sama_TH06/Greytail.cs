@@ -77,7 +77,7 @@ namespace IxteTia.Aeternum
 			}
 		}
 		
-		public void SetGunAutoFire(float rate, BulletDefinition newBullet, bool enabled, bool immediate)
+		public void SetGunAutoFire(float rate, BulletDefinition newBullet, bool enabled, bool immediate = false)
 		{
 			this.gunBullet = newBullet;
 			this.gunFireRate = rate;

@@ -7,6 +7,7 @@ using IxteTia.Escapement;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Particles;
 using IxteTia.Escapement.Utility;
+using Range = IxteTia.Escapement.Utility.Range;
 using IxteTia.Escapement.Ballistics;
 
 namespace IxteTia.Aeternum
@@ -48,8 +49,8 @@ namespace IxteTia.Aeternum
 			         				new DampingModifier(3.0f),
 			         				new LinearGravityModifier(0, -3.0f),
 			         			},
-			         			Direction = -MathHelper.PiOver4 / 4,
-			         			Spread = MathHelper.PiOver4 / 2,
+			         			Direction = new Expression(-MathHelper.PiOver4 / 4),
+			         			Spread = new Expression(MathHelper.PiOver4 / 2),
 			         		},
 			         	},
 			         });

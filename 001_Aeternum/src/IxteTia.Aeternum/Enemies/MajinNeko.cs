@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
-using IxteTia.Escapement.Collision;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Graphics;
 using IxteTia.Escapement.Utility;
 
 namespace IxteTia.Aeternum

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Input;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Audio;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Graphics;
 using IxteTia.Escapement.Input;
 using IxteTia.Escapement.Utility;
 using Microsoft.Xna.Framework.Content;

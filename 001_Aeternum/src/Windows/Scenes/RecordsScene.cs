@@ -8,6 +8,7 @@ using IxteTia.Escapement.Collections;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Input;
 using IxteTia.Escapement.Utility;
+using static IxteTia.Escapement.Global;
 
 namespace IxteTia.Aeternum
 {

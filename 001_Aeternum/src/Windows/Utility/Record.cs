@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Components;
+using static IxteTia.Escapement.Global;
 using System.Globalization;
 
 namespace IxteTia.Aeternum

@@ -8,7 +8,7 @@ using IxteTia.Escapement.Collections;
 
 namespace IxteTia.Escapement
 {
-    public class Entity
+    public class Entity : System.Collections.IEnumerable
     {
         #region Serializable Components
 
@@ -188,6 +188,11 @@ namespace IxteTia.Escapement
             component.Entity = this;
             component.Added();
             return component;
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return Components.GetEnumerator();
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace IxteTia.Escapement.Input {
 				LastKeyboardStates[i] = CurrentKeyboardStates[i];
 				LastGamePadStates[i] = CurrentGamePadStates[i];
 
-				CurrentKeyboardStates[i] = Keyboard.GetState((PlayerIndex)i);
+				CurrentKeyboardStates[i] = Keyboard.GetState();
 				CurrentGamePadStates[i] = GamePad.GetState((PlayerIndex)i);
 
 				//track gamepads that were connected at least once

@@ -196,6 +196,11 @@ namespace IxteTia.Escapement.Utility {
 			return 0.5f * (float)(Math.Sqrt(1f - (time -= 2f) * time) + 1.0);
 		}
 
+		// A true elastic out (period 0.2), unlike the circular Elastic* above.
+		public static float ElasticOut20(float time, float duration) {
+			return time >= duration ? 1f : (float)(Math.Pow(2.0, -10.0 * (time /= duration)) * Math.Sin((time - 0.05) * MathHelper.TwoPi / 0.2)) + 1f;
+		}
+
 		public static float Transform(Ease ease, float time) {
 			return Transform(ease, time, 1f);
 		}
@@ -274,6 +279,14 @@ namespace IxteTia.Escapement.Utility {
 					return ElasticOut(time, duration);
 				case Ease.ElasticInOut:
 					return ElasticInOut(time, duration);
+				case Ease.Il:
+					return (float)Math.Sqrt(time / duration);
+				case Ease.SlowStayFast:
+					return 3f * (float)Math.Pow(time / duration - 1f / 3f, 3) + 1f / 9f;
+				case Ease.ZeroToOne:
+					return MathHelper.SmoothStep(0f, 1f, time / duration);
+				case Ease.ElasticOut20:
+					return ElasticOut20(time, duration);
 			}
 			throw new ArgumentException("Invalid ease type");
 		}

@@ -426,13 +426,11 @@ namespace IxteTia.Escapement.Ballistics
 
                 this.graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0,
                     this.startBulletIndex * 3,
-                    (BulletManager.MaxBulletCount - this.startBulletIndex) * 3,
-                    this.startBulletIndex * 3,
                     BulletManager.MaxBulletCount - this.startBulletIndex);
 
                 if (this.currentBulletIndex > 0)
                     this.graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0,
-                        0, this.currentBulletIndex * 3, 0, this.currentBulletIndex);
+                        0, this.currentBulletIndex);
             }
             else
             {
@@ -448,7 +446,6 @@ namespace IxteTia.Escapement.Ballistics
                 this.graphics.Indices = this.indexBuffer;
 
                 this.graphics.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0,
-                    this.startBulletIndex * 3, this.bullets.Count * 3,
                     this.startBulletIndex * 3, this.bullets.Count);
             }
 
@@ -516,7 +513,7 @@ namespace IxteTia.Escapement.Ballistics
             instance.bullets.Clear();
         }
 
-        public static void Clear(Owner owner, bool triggerPowerup)
+        public static void Clear(Owner owner, bool triggerPowerup = false)
         {
             if (instance == null)
                 throw new InvalidOperationException("Bullet manager is not initialized");

@@ -31,7 +31,7 @@ namespace IxteTia.Escapement
 
         // Layers
         public static readonly string DefaultLayerName ="Main";
-        private Layer mainLayer;
+        private ComponentLayer mainLayer;
         private readonly List<Layer> layers;
         
         // Cameras, This probably is a list to maintain cameras in different viewports (eg, multiplayer)
@@ -76,7 +76,7 @@ namespace IxteTia.Escapement
             protected set { sceneState = value; }
         }
 
-        public Layer MainLayer {
+        public ComponentLayer MainLayer {
             get { return mainLayer; }
             protected set { mainLayer = value; }
         }

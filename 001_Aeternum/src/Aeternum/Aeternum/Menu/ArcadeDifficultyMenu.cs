@@ -2,8 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using IxteTia.Aeternum.Store;
-using IxteTia.Aeternum.Store.Libraries;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Utility;

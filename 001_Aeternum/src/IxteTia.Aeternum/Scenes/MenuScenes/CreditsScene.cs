@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
-using IxteTia.Escapement.Collision;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Graphics;
 using IxteTia.Escapement.Utility;
 using IxteTia.Escapement.Input;
 

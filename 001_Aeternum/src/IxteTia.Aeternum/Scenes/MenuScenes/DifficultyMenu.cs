@@ -3,9 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using IxteTia.Escapement;
-using IxteTia.Escapement.Collision;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Graphics;
 using IxteTia.Escapement.Utility;
 
 namespace IxteTia.Aeternum

@@ -10,5 +10,9 @@ namespace IxteTia.Escapement.Ballistics
         Revenge = 2,
         Enemy = 4,
         Player = 8,
+        Hostile = Enemy,
+        Displaced = Revenge,
+        FriendlyBullet = Player,
+        FriendlyProjectile = Player,
     }
 }

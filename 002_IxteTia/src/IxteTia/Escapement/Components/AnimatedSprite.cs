@@ -4,5 +4,5 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace IxteTia.Escapement.Components
 {
-    public enum InterpolatorMode { Once, Persist, Loop, Bounce }
+    public enum InterpolatorMode { Once, Persist, Loop, Bounce, PingPong = Bounce, BackAndForth = Bounce, Repeat = Loop, Enabled = Once /* so Enabled | Repeat == Repeat */ }
 }

@@ -21,6 +21,7 @@ namespace IxteTia.Escapement.Components
 		BottomRight = 6, // 0110
 		BottomLeft  = 12,// 1100
 		TopLeft     = 9, // 1001
-		All         = 15 // 1111
+		All         = 15, // 1111
+		Edges       = All
 	}
 }

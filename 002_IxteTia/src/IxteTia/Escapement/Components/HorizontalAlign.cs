@@ -4,6 +4,7 @@ namespace IxteTia.Escapement.Components
     {
         Left,
         Center,
-        Right
+        Right,
+        Middle = Center
     }
 }

@@ -5,6 +5,7 @@ namespace IxteTia.Escapement.Components
         Top,
         Middle,
         Bottom,
-        Baseline
+        Baseline,
+        Center = Middle
     }
 }

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
+using IxteTia.Escapement.Audio;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Rendering;
 
@@ -29,7 +30,7 @@ namespace IxteTia.Aeternum
         public override void Begin()
         {
             base.Begin();
-            Audio.AudioManager.SetVal("MenuLowPass", 0.0f);
+            AudioManager.SetVal("MenuLowPass", 0.0f);
 
             content = new ContentManager(Engine.Instance.Services, "Content");
 
@@ -62,7 +63,7 @@ namespace IxteTia.Aeternum
 
             if (!isPlayingMusic && SceneState == SceneState.Active)
             {
-                Audio.AudioManager.PlayCue("TitleScreen");
+                AudioManager.PlayCue("TitleScreen");
                 isPlayingMusic = true;
             }
         }

@@ -57,6 +57,8 @@ namespace IxteTia.Escapement.Components
 			}
 		}
 
+		public Component Clone() { return Clone(null); }
+
 		public virtual Component Clone(Component existingInstance)
 		{
 			Component existingComponent = existingInstance;

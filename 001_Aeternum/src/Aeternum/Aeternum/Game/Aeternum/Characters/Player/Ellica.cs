@@ -3,12 +3,11 @@ using Microsoft.Xna.Framework.Graphics;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Audio;
 using IxteTia.Escapement.Ballistics;
-using IxteTia.Escapement.Collisions;
 using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Particles;
-using IxteTia.Escapement.Scenes;
 using IxteTia.Escapement.Utility;
 using Math = System.Math;
+using BulletAction = IxteTia.Escapement.Ballistics.BulletAction;
 
 namespace IxteTia.Aeternum
 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 using IxteTia.Escapement;
 using IxteTia.Escapement.Components;
-using IxteTia.Escapement.Stage;
 using IxteTia.Escapement.Utility;
 
 namespace IxteTia.Aeternum

@@ -1,0 +1,29 @@
+#version 110
+// Transition: wipes in s0 (the overlay layer) where the swipe texture s1 is darker than TransitionAmount (0 = hidden, 1 = all shown).
+uniform mat4 MatrixTransform;
+uniform vec4 posFixup;
+attribute vec4 a_position0;
+attribute vec4 a_color0;
+attribute vec4 a_texcoord0;
+varying vec4 v_color;
+varying vec2 v_uv;
+void main()
+{
+    v_color = a_color0;
+    v_uv = a_texcoord0.xy;
+    gl_Position = a_position0 * MatrixTransform;
+    gl_Position.y *= posFixup.y;
+    gl_Position.xy += posFixup.zw * gl_Position.ww;
+}
+// ===== pixel shader =====
+#version 110
+uniform float TransitionAmount;
+uniform sampler2D s0;
+uniform sampler2D s1;
+varying vec4 v_color;
+varying vec2 v_uv;
+void main()
+{
+    float shown = clamp((TransitionAmount * 1.1 - texture2D(s1, v_uv).r) * 10.0, 0.0, 1.0);
+    gl_FragColor = texture2D(s0, v_uv) * shown * v_color;
+}
