@@ -22,16 +22,25 @@ namespace IxteTia.Tests.Game
 
         internal readonly UndrawnGame Game;
 
-        /// <summary>Where the save device keeps options.xml and records.xml for this run (a fresh folder: a first start).</summary>
+        /// <summary>Where the save device keeps options.xml and records.xml for this run (a fresh folder: a first start, but for the
+        /// save below).</summary>
         public readonly string SaveFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aeternum-tests-" + Environment.ProcessId);
 
         public GameRun()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveFolder);
+            // A save for the start to load through the save device, whichever test presses start: an option and a record no play touches.
+            var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(SaveFolder, "Aeternum")).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "options.xml"), "<Options>\n  <GoldenUnlocked>true</GoldenUnlocked>\n</Options>");
+            ScoreManager.Records[(int)GameMode.Pacifist][3][0] = new ScoreRecord { Name = "Saved", Score = 1 };
+            using (var file = System.IO.File.Create(System.IO.Path.Combine(folder, "records.xml")))
+                new System.Xml.Serialization.XmlSerializer(typeof(RecordList)).Serialize(file, ScoreManager.Records);
+            ScoreManager.Records[(int)GameMode.Pacifist][3][0] = new ScoreRecord();
             Game = new UndrawnGame();
             Game.RunOneFrame();
             // Under Xvfb the window may never get the focus; the engine gives input only to an active game.
-            typeof(Microsoft.Xna.Framework.Game).GetProperty("IsActive").SetValue(Game, true);
+            var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            platform.GetType().GetProperty("IsActive").SetValue(platform, true);
         }
 
         /// <summary>Advances the game by this much game time, a 60th of a second a frame, without waiting in real time.</summary>
@@ -44,6 +53,17 @@ namespace IxteTia.Tests.Game
                 Game.Step();
             return condition();
         }
+
+        /// <summary>Presses start at the splash if no test has yet, then waits for the main menu on top; returns whether it is.</summary>
+        public bool ToMainMenu()
+        {
+            if (IxteTia.Escapement.Engine.TopScene is SplashScene && RunUntil(() => IsTopActive<SplashScene>(), 2))
+                Press(Keys.Enter);
+            return RunUntil(() => IsTopActive<MainMenu>(), 10);
+        }
+
+        /// <summary>Whether a T is on top of the scene stack and takes input.</summary>
+        public static bool IsTopActive<T>() => IxteTia.Escapement.Engine.TopScene is T && IxteTia.Escapement.Engine.TopScene.SceneState == IxteTia.Escapement.SceneState.Active;
 
         /// <summary>Holds the keys for this much game time (one frame at least), then lets go for a frame.</summary>
         public void Hold(float seconds, params Keys[] held)
@@ -79,6 +99,9 @@ namespace IxteTia.Tests.Game
             var dt = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
             total += dt;
             Update(new GameTime(total, dt));
+            // A LoadingScene moves on only once it has been drawn alone (and active): draw that one frame.
+            if (SceneCount == 1 && TopScene is LoadingScene && TopScene.SceneState == IxteTia.Escapement.SceneState.Active)
+                Draw(new GameTime(total, dt));
         }
 
         protected override bool BeginDraw() => false;
