@@ -440,9 +440,9 @@ namespace IxteTia.Aeternum {
 
 		private IEnumerator<IInstruction> GameMain() {
 			currentStageString = "Stage 1";
+			continues = 0;
 			do {
 				usingContinue = false;
-				continues = 0;
 				yield return new CommandInstruction( ChangeStage<Stage01>() );
 			} while ( usingContinue );
 
@@ -720,6 +720,7 @@ namespace IxteTia.Aeternum {
 						}
 						player.Respawn();
 					} else {
+						player.Respawn();
 						int scorePlace = ScoreManager.InsertRecord( scene.PlayerIndex.Value, characterName, mode, difficulty, currentStageString );
 						Engine.AddScene( new GameOverScene( scorePlace ), scene.PlayerIndex );
 						if ( bossFailDialogue != null ) ShowDialogue( bossFailDialogue );
@@ -735,6 +736,7 @@ namespace IxteTia.Aeternum {
 						Lives--;
 						player.Respawn();
 					} else {
+						player.Respawn();
 						int scorePlace = ScoreManager.InsertRecord( scene.PlayerIndex.Value, characterName, mode, difficulty, currentStageString );
 						Engine.AddScene( new GameOverScene( scorePlace ), scene.PlayerIndex );
 						if ( bossFailDialogue != null ) ShowDialogue( bossFailDialogue );

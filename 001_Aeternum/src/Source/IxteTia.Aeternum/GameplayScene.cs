@@ -177,7 +177,7 @@ namespace IxteTia.Aeternum
         {
             base.Update(gameTime, otherSceneHasFocus, false);
 
-            if (IsActive)
+            if (IsActive && SceneState != SceneState.TransitionOff) // not while leaving: the session ends when the scene is removed
             {
                 HudLayer.Update();
                 Session.Update();

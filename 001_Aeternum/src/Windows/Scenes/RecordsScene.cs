@@ -46,7 +46,7 @@ namespace IxteTia.Aeternum
 		public RecordsScene (GameMode mode, GameDifficulty difficulty, int index) 
 			: this ()
 		{
-			highlightMode = (int)mode;
+			highlightMode = this.modes.IndexOf (mode);
 			highlightDiff = (int)difficulty;
 			highlightRecord = index;
 
