@@ -98,6 +98,7 @@ namespace IxteTia.Tests.Game
         {
             var dt = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
             total += dt;
+            FrameworkDispatcher.Update(); // as Game.Tick does: returns finished sound instances to MonoGame's pool
             Update(new GameTime(total, dt));
             // A LoadingScene moves on only once it has been drawn alone (and active): draw that one frame.
             if (SceneCount == 1 && TopScene is LoadingScene && TopScene.SceneState == IxteTia.Escapement.SceneState.Active)

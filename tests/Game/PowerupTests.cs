@@ -54,7 +54,6 @@ namespace IxteTia.Tests.Game
             PowerupManager.Emit(new Vector2(12f, 3f), PowerupType.Point, false, 1);
             for (int i = 0; i < 60; i++)
                 PowerupManager.Update(1f / 60f);
-            PowerupManager.Clear();
 
             Assert.Equal(pickups, ScoreManager.Pickups - pickups0);
         }
