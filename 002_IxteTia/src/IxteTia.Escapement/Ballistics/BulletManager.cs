@@ -15,7 +15,7 @@ namespace IxteTia.Escapement.Ballistics
 
         public static readonly BulletDefinition DeadBullet = new BulletDefinition
         {
-            Owner = Owner.Neutral,
+            Owner = Owner.Displaced, // killed bullets: harmless, cleared at the end of a boss phase (Session.EndBossPhase)
             Color = new Color(0.75f, 0.5f, 0.5f),
             Speed = new BulletValue(BulletValueType.Absolute, 2.0f),
             Direction = new BulletValue(BulletValueType.Absolute, MathHelper.PiOver2),
