@@ -2,7 +2,8 @@
 """Packs GLSL effects into MonoGame's MGFX v10 (OpenGL) format; stands in for MonoGame's effect compiler (mgfxc),
 which cannot run on Linux without Wine.  Usage: mgfx.py [--xnb] OUTDIR NAME.glsl...  -> OUTDIR/NAME.mgfx (or NAME.xnb)
 
-Source: a vertex shader, a line '// ===== pixel shader =====', a pixel shader (GLSL 1.10).  Effect parameters are the
+Source: a vertex shader, a line '// ===== pixel shader =====', a pixel shader (GLSL 1.10); a line `#include "F"` stands for
+the file F beside the source (a vertex shader shared by several effects).  Effect parameters are the
 uniforms declared one per line as `uniform float|vec2|vec4|mat4 Name;` or `uniform vec4|float Name[N];`; they are
 packed into vs_uniforms_vec4 / ps_uniforms_vec4 (one vec4 register per float, vector or array element, four per
 matrix; a mat4 register k holds column k of the XNA matrix, so `v * M` is XNA's mul(v, M)).  A pixel shader's
@@ -70,6 +71,6 @@ if __name__ == '__main__':
     out, files = args[as_xnb], args[as_xnb + 1:]
     os.makedirs(out, exist_ok=True)
     for f in files:
-        data = pack(open(f).read())
+        data = pack(re.sub(r'^#include "(.+)"\n', lambda m: open(os.path.join(os.path.dirname(f), m.group(1))).read(), open(f).read(), flags=re.M))
         name = os.path.join(out, os.path.basename(f).rsplit('.', 1)[0] + ('.xnb' if as_xnb else '.mgfx'))
         with open(name, 'wb') as o: o.write(xnb(data) if as_xnb else data)

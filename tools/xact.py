@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for Microsoft's XACT tool (not to be had): writes silent placeholder XACT files in the layouts MonoGame 3.8.3 reads
-# (../shared/notes/platform.md) for AudioManager: Aeternum.xgs, Sound Bank.xsb, Sound Effects.xwb, Music Bank.xwb.
+# for AudioManager: Aeternum.xgs, Sound Bank.xsb, Sound Effects.xwb, Music Bank.xwb.
 # Usage: python3 tools/xact.py OUTDIR
 import os, struct, sys
 

@@ -1,7 +1,7 @@
 namespace IxteTia.Aeternum
 {
     /// <summary>
-    /// Asset names of textures loaded from more than one place
+    /// Asset names of the textures the interface scenes load by name (DialogueScene, MainMenuBackgroundScene)
     /// </summary>
     static class Textures
     {

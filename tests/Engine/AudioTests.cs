@@ -15,7 +15,7 @@ namespace IxteTia.Tests.Engine
             AudioManager.Initialize("Aeternum.xgs", "Sound Bank.xsb", "Sound Effects.xwb", "Music Bank.xwb");
         }
 
-        // every cue name the game and engine code play (content.md §5)
+        // every cue name the game and engine code play
         const string Cues = "EnemyHit EnemyHit2 EnemyDeath Pickup Timer PlayerDeath BossPhase Graze PlayerFire PowerLevelUp PlayerBomb " +
             "MenuUp MenuDown MenuChoose MenuBack MenuError Pause Win TitleScreen Tutorial Stage01 Stage01Boss Stage01Talk Stage02 " +
             "Stage02Boss Stage02Talk Stage03 Stage03Boss Stage03Talk Stage04 Stage04Boss Stage04Talk01 EndTheme Sting";

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using IxteTia.Escapement;
 using IxteTia.Escapement.Ballistics;
+using IxteTia.Escapement.Components;
 using IxteTia.Escapement.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
@@ -11,7 +13,8 @@ using Xunit;
 
 namespace IxteTia.Tests.Engine
 {
-    // The engine's effects (packed from GLSL by tools/mgfx.py) drawn through the code that uses them, on a 1280x720 engine.
+    // The engine's effects (packed from GLSL by tools/mgfx.py) drawn through the code that uses them (the Batcher, the compositors,
+    // the bullets), on a 1280x720 engine.
     [Collection("Graphics")]
     public class EffectTests
     {
@@ -55,6 +58,35 @@ namespace IxteTia.Tests.Engine
                 Assert.Equal(Color.Transparent, At(target, 90, 40));
                 Assert.Equal(Color.Red, At(target, 110, 60));
                 Assert.Equal(Color.Red, At(target, 1279, 719));
+            }
+        }
+
+        // Batcher with the camera at (6.4, 0) m as in gameplay: world (x, y) m lands on pixel (100x, 100y + 360) of a 1280x720 target,
+        // y down; a sprite's local space is texels from its Origin, scaled, placed at Position (m) relative to its Entity.
+        [Fact]
+        public void SpriteLandsWhereCameraSays()
+        {
+            using (var engine = Start())
+            {
+                var target = new RenderTarget2D(engine.GraphicsDevice, 1280, 720);
+                var entity = new Entity(new Vector2(3f, -2f));
+                var layer = new ComponentLayer("Sprites");
+                var texture = Texture(8, Enumerable.Repeat(Color.White, 64).ToArray());
+                layer.Add(entity.Add(new Sprite(texture, Vector2.Zero) { Position = new Vector2(0.2f, 0f), Scale = new Vector2(2f), Color = Color.Red }));
+                var camera = new Camera { Position = new Vector2(6.4f, 0f), Compositor = new LayerCompositor { LayerNames = new List<string>() } };
+                camera.Draw();
+
+                engine.GraphicsDevice.SetRenderTarget(target);
+                engine.GraphicsDevice.Clear(Color.Transparent);
+                layer.Draw(camera);
+                engine.GraphicsDevice.SetRenderTarget(null);
+
+                Assert.Equal(Color.Red, At(target, 321, 161));      // top-left corner at (3.2, -2) m, 16 px square right and down
+                Assert.Equal(Color.Red, At(target, 334, 174));
+                Assert.Equal(Color.Transparent, At(target, 321, 158));
+                Assert.Equal(Color.Transparent, At(target, 318, 161));
+                Assert.Equal(Color.Transparent, At(target, 334, 178));
+                Assert.Equal(Color.Transparent, At(target, 321, 561)); // not mirrored in y
             }
         }
 

@@ -22,8 +22,6 @@ namespace IxteTia.Tests.Game
     [Collection("Game")]
     public class FullGameTests
     {
-        static readonly FieldInfo instance = typeof(Session).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-        static readonly FieldInfo stage = typeof(Session).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly BulletDefinition shot = new BulletDefinition { Owner = Owner.Enemy, Direction = new BulletValue(BulletValueType.Absolute, 0f), Speed = new BulletValue(BulletValueType.Absolute, 0f) };
 
         readonly GameRun run;
@@ -166,10 +164,10 @@ namespace IxteTia.Tests.Game
                     run.Press(Keys.Back);
                 else
                     run.Hold(0.25f, held);
-                if (!Session.IsActive || stage.GetValue(instance.GetValue(null)) == null)
+                if (!Session.IsActive || GameRun.Stage == null)
                     continue;
                 Session.Player.NoClip = true;
-                string name = stage.GetValue(instance.GetValue(null)).GetType().Name + " " + new[] { Options.Stage02Unlocked, Options.Stage03Unlocked, Options.Stage04Unlocked }.Count(u => u);
+                string name = GameRun.Stage.GetType().Name + " " + new[] { Options.Stage02Unlocked, Options.Stage03Unlocked, Options.Stage04Unlocked }.Count(u => u);
                 if (stages.LastOrDefault() != name)
                     stages.Add(name);
                 met.AddRange(Session.Scene.GetAll<Entity>(e => e is Boss || e is OrbitEntity<MillicentOrb>).Select(e => e is Boss ? e.GetType().Name : "Orbit").Distinct().Except(met).ToList());

@@ -62,6 +62,10 @@ namespace IxteTia.Tests.Game
             return RunUntil(() => IsTopActive<MainMenu>(), 10);
         }
 
+        /// <summary>The session's current stage (a private field of Session).</summary>
+        public static object Stage => typeof(Session).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(typeof(Session).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+
         /// <summary>Whether a T is on top of the scene stack and takes input.</summary>
         public static bool IsTopActive<T>() => IxteTia.Escapement.Engine.TopScene is T && IxteTia.Escapement.Engine.TopScene.SceneState == IxteTia.Escapement.SceneState.Active;
 

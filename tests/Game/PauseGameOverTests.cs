@@ -17,8 +17,6 @@ namespace IxteTia.Tests.Game
     [Collection("Game")]
     public class PauseGameOverTests
     {
-        static readonly FieldInfo instanceField = typeof(Session).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
-        static readonly FieldInfo stageField = typeof(Session).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance);
         readonly GameRun run;
 
         public PauseGameOverTests(GameRun run) => this.run = run;
@@ -49,8 +47,6 @@ namespace IxteTia.Tests.Game
             return until();
         }
 
-        static object Stage => stageField.GetValue(instanceField.GetValue(null));
-
         [Fact]
         public void QuitFromPauseInsertsOneRecordAndReturnsToTheMenu()
         {
@@ -79,11 +75,11 @@ namespace IxteTia.Tests.Game
             Start(GameMode.Normal, GameDifficulty.Normal, 2);
             Session.Lives = 0; // no Panics left and no power: the first hit ends the run
             Assert.True(Play(() => Top<GameOverScene>(), 120));
-            var stage = Stage;
+            var stage = GameRun.Stage;
 
             run.Press(Keys.Enter); // Retry Stage
-            Assert.True(Play(() => Top<GameplayScene>() && Stage != stage, 5));
-            Assert.IsType<Stage01>(Stage);
+            Assert.True(Play(() => Top<GameplayScene>() && GameRun.Stage != stage, 5));
+            Assert.IsType<Stage01>(GameRun.Stage);
             Assert.Equal(1, Session.Continues);
             Assert.Equal(2, Session.Lives);
             Assert.Equal(0, ScoreManager.Score);

@@ -261,36 +261,38 @@ namespace IxteTia.Aeternum
             };
 
             // final
-            Add(vignette);
+            AddComponent(vignette);
 
-            Add(bossMarker);
+            AddComponent(bossMarker);
 
-            Add(hudbg);
-            Add(stageIdentityBg);
-            Add(bossHealthBar);
-            Add(bossHealthChrome);
+            AddComponent(hudbg);
+            AddComponent(stageIdentityBg);
+            AddComponent(bossHealthBar);
+            AddComponent(bossHealthChrome);
 
-            Add(powerText);
-            Add(livesText);
-            Add(grazeText);
-            Add(hiScoreText);
-            Add(scoreText);
-            Add(bossName);
-            Add(bossTimeMinor);
-            Add(bossTimeMajor);
+            AddComponent(powerText);
+            AddComponent(livesText);
+            AddComponent(grazeText);
+            AddComponent(hiScoreText);
+            AddComponent(scoreText);
+            AddComponent(bossName);
+            AddComponent(bossTimeMinor);
+            AddComponent(bossTimeMajor);
 
-            Add(stageTitleDescription);
-            Add(stageTitleName);
-            Add(stageTitleNumber);
+            AddComponent(stageTitleDescription);
+            AddComponent(stageTitleName);
+            AddComponent(stageTitleNumber);
 
-            Add(powerLabel);
-            Add(livesLabel);
-            Add(grazeLabel);
-            Add(hiScoreLabel);
-            Add(scoreLabel);
-            Add(extendLabel);
-            Add(bonusLabel);
+            AddComponent(powerLabel);
+            AddComponent(livesLabel);
+            AddComponent(grazeLabel);
+            AddComponent(hiScoreLabel);
+            AddComponent(scoreLabel);
+            AddComponent(extendLabel);
+            AddComponent(bonusLabel);
         }
+
+        void AddComponent(Component component) { Add(component); }
 
         public override void Added()
         {

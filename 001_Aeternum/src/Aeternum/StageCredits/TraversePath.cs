@@ -6,18 +6,15 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Wait, then walk the enemy along its whole path, a node at a time; optionally remove it at the end
     /// </summary>
-    class TraversePath : Command
+    class TraversePath : EnemyBehavior
     {
-        Enemy enemy;
         float delay;
         float duration;
         bool removeAtEnd;
 
         public TraversePath(Enemy enemy, float delay, float duration, bool removeAtEnd)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.delay = delay;
             this.duration = duration;
             this.removeAtEnd = removeAtEnd;
@@ -37,11 +34,6 @@ namespace IxteTia.Aeternum
             {
                 enemy.RemoveSelf();
             }
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

@@ -7,9 +7,8 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Wait, then move in to the first stop firing at a steady rate, hold there, and leave along the rest of the path
     /// </summary>
-    class Behavior1 : Command
+    class Behavior1 : EnemyBehavior
     {
-        Enemy enemy;
         float charge;
         float rate;
         float speed;
@@ -17,10 +16,8 @@ namespace IxteTia.Aeternum
         BulletDefinition shot;
 
         public Behavior1(Enemy enemy, float charge, float rate, float speed, float endAt, BulletDefinition shot)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.charge = charge;
             this.rate = rate;
             this.speed = speed;
@@ -45,11 +42,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

@@ -7,9 +7,8 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Move in, fire a number of bursts with pauses between them, then move on
     /// </summary>
-    class Behavior2 : Command
+    class Behavior2 : EnemyBehavior
     {
-        Enemy enemy;
         float count;
         float speed;
         float duration;
@@ -19,10 +18,8 @@ namespace IxteTia.Aeternum
         float delay;
 
         public Behavior2(Enemy enemy, float count, float speed, float duration, float pause, float period, BulletDefinition shot, float delay = 0)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.count = count;
             this.speed = speed;
             this.duration = duration;
@@ -55,11 +52,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

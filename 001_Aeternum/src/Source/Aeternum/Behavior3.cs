@@ -7,9 +7,8 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Wait, then go from node to node, stopping at each one to fire
     /// </summary>
-    class Behavior3 : Command
+    class Behavior3 : EnemyBehavior
     {
-        Enemy enemy;
         float delay;
         float speed;
         float hold;
@@ -17,10 +16,8 @@ namespace IxteTia.Aeternum
         BulletDefinition shot;
 
         public Behavior3(Enemy enemy, float delay, float speed, float hold, float rate, BulletDefinition shot)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.delay = delay;
             this.speed = speed;
             this.hold = hold;
@@ -46,11 +43,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

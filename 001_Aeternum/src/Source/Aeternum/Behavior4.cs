@@ -7,9 +7,8 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Warm up, charge in to the first node and start firing, then keep firing along the path, stopping a while at each node
     /// </summary>
-    class Behavior4 : Command
+    class Behavior4 : EnemyBehavior
     {
-        Enemy enemy;
         float warmup;
         float chargeup;
         float repeat;
@@ -18,10 +17,8 @@ namespace IxteTia.Aeternum
         float delay;
 
         public Behavior4(Enemy enemy, float warmup, float chargeup, float repeat, float period, BulletDefinition shot, float delay = 0)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.warmup = warmup;
             this.chargeup = chargeup;
             this.repeat = repeat;
@@ -48,11 +45,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

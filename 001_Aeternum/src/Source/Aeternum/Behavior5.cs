@@ -7,19 +7,16 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Wait, then follow the path one node per shot, lingering at each node
     /// </summary>
-    class Behavior5 : Command
+    class Behavior5 : EnemyBehavior
     {
-        Enemy enemy;
         float charge;
         float rate;
         float speed;
         BulletDefinition shot;
 
         public Behavior5(Enemy enemy, float charge, float rate, float speed, BulletDefinition shot)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.charge = charge;
             this.rate = rate;
             this.speed = speed;
@@ -40,11 +37,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

@@ -7,9 +7,8 @@ namespace IxteTia.Aeternum
     /// <summary>
     /// Wait, move in to the first stop, warm up, then fire while holding there and on along the rest of the path
     /// </summary>
-    class Behavior6 : Command
+    class Behavior6 : EnemyBehavior
     {
-        Enemy enemy;
         float delay;
         float warmup;
         float speed;
@@ -18,10 +17,8 @@ namespace IxteTia.Aeternum
         BulletDefinition shot;
 
         public Behavior6(Enemy enemy, float delay, float warmup, float speed, float hold, float rate, BulletDefinition shot)
+            : base(enemy)
         {
-            this.enemy = enemy;
-            this.enemy.NotifyRemoved += OnNotifyRemoved;
-
             this.delay = delay;
             this.warmup = warmup;
             this.speed = speed;
@@ -48,11 +45,6 @@ namespace IxteTia.Aeternum
             }
 
             enemy.Despawn();
-        }
-
-        public override void Dispose()
-        {
-            enemy.NotifyRemoved -= OnNotifyRemoved;
         }
     }
 }

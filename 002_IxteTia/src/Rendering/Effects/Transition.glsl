@@ -1,20 +1,5 @@
-#version 110
 // Transition: wipes in s0 (the overlay layer) where the swipe texture s1 is darker than TransitionAmount (0 = hidden, 1 = all shown).
-uniform mat4 MatrixTransform;
-uniform vec4 posFixup;
-attribute vec4 a_position0;
-attribute vec4 a_color0;
-attribute vec4 a_texcoord0;
-varying vec4 v_color;
-varying vec2 v_uv;
-void main()
-{
-    v_color = a_color0;
-    v_uv = a_texcoord0.xy;
-    gl_Position = a_position0 * MatrixTransform;
-    gl_Position.y *= posFixup.y;
-    gl_Position.xy += posFixup.zw * gl_Position.ww;
-}
+#include "Sprite.vert"
 // ===== pixel shader =====
 #version 110
 uniform float TransitionAmount;
