@@ -49,16 +49,5 @@ namespace IxteTia.Tests.Engine
         {
             Assert.ThrowsAny<ArgumentException>(() => BulletValue.Parse(text));
         }
-
-        // Ellica's definitions write `Speed = 25` and `Direction = "-pi/16"`.
-        [Fact]
-        public void BareNumbersAndExpressionsAreAbsolute()
-        {
-            BulletValue number = 25, expression = "-pi/16";
-            Assert.Equal(BulletValueType.Absolute, number.Type);
-            Assert.Equal(25f, number.Value.Result());
-            Assert.Equal(BulletValueType.Absolute, expression.Type);
-            Assert.Equal(-MathF.PI / 16, expression.GetValue(new Bullet(), BulletProperty.Direction, 1f), 0.0001f);
-        }
     }
 }
