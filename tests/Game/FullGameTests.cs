@@ -35,7 +35,7 @@ namespace IxteTia.Tests.Game
             string records = Path.Combine(run.SaveFolder, "Aeternum", "records.xml"), options = Path.Combine(run.SaveFolder, "Aeternum", "options.xml");
             Options.Stage02Unlocked = Options.Stage03Unlocked = Options.Stage04Unlocked = false;
             int clears = Clears(records);
-            Start(() => { Choose("Play Game"); if (Engine.TopScene is FirstRunScene) Choose("Nah, I'm ready to play!"); Choose("Normal"); }, () =>
+            Start(() => { run.Choose("Play Game"); if (Engine.TopScene is FirstRunScene) run.Choose("Nah, I'm ready to play!"); run.Choose("Normal"); }, () =>
             {
                 Assert.True(Play(() => stages.LastOrDefault() == "StageCredits 3", 1800, Keys.LeftControl));
                 run.Run(2f);
@@ -58,7 +58,7 @@ namespace IxteTia.Tests.Game
         [InlineData("Pacifist Mode", 400, false, true)]
         public void ArcadeAndPacifistKeepTheirHitRules(string mode, int power, bool armed, bool phasePoints)
         {
-            Start(() => { Choose(mode); if (Engine.TopScene is FirstRunScene) Choose("Nah, I'm ready to play!"); Choose("Hard"); }, () =>
+            Start(() => { run.Choose(mode); if (Engine.TopScene is FirstRunScene) run.Choose("Nah, I'm ready to play!"); run.Choose("Hard"); }, () =>
             {
                 Assert.True(Play(() => Session.IsActive && Session.Player.IsActive, 5));
                 Assert.Equal((2, power), (Session.Lives, Session.Player.Power));
@@ -78,7 +78,7 @@ namespace IxteTia.Tests.Game
                 Assert.Equal(0, Session.Lives);
                 Hit();
                 Assert.True(run.RunUntil(GameRun.IsTopActive<GameOverScene>, 5));
-                Choose("Exit");
+                run.Choose("Exit");
             });
         }
 
@@ -87,11 +87,11 @@ namespace IxteTia.Tests.Game
         {
             Options.Stage02Unlocked = Options.Stage04Unlocked = false;
             Options.Stage03Unlocked = true;
-            Start(() => Choose("Practice"), () =>
+            Start(() => run.Choose("Practice"), () =>
             {
                 Assert.Equal(new[] { true, false, true, false, true }, ((MenuScene)Engine.TopScene).MenuEntries.Select(e => e.IsEnabled));
-                Choose("Stage 1");
-                Choose("Normal");
+                run.Choose("Stage 1");
+                run.Choose("Normal");
                 Assert.True(Play(() => stages.Count > 0 && Engine.TopScene is MainMenu, 600, Keys.LeftControl));
                 Assert.Equal(new[] { "Stage01 1" }, stages);
             });
@@ -143,16 +143,6 @@ namespace IxteTia.Tests.Game
         }
 
         static IEnumerable<string> Entries() => ((MenuScene)Engine.TopScene).MenuEntries.Select(e => ((RadialMenuEntry)e).Text.DisplayText);
-
-        void Choose(string entry)
-        {
-            Assert.True(run.RunUntil(GameRun.IsTopActive<MenuScene>, 5));
-            var menu = (MenuScene)Engine.TopScene;
-            Assert.Contains(entry, Entries());
-            for (int i = 0; i < 10 && Entries().ElementAt(menu.SelectedEntry) != entry; i++)
-                run.Press(Keys.Down);
-            run.Press(Keys.Enter);
-        }
 
         // Plays on (keys held, dialogues skipped with Back) until the condition holds; notes each stage begun (with the stages
         // then unlocked for Practice) and the bosses met.

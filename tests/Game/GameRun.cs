@@ -62,6 +62,17 @@ namespace IxteTia.Tests.Game
             return RunUntil(() => IsTopActive<MainMenu>(), 10);
         }
 
+        /// <summary>Moves the selection of the menu on top down to the entry with this text, and picks it.</summary>
+        public void Choose(string entry)
+        {
+            Assert.True(RunUntil(() => IsTopActive<MenuScene>(), 5));
+            var menu = (MenuScene)IxteTia.Escapement.Engine.TopScene;
+            for (int i = 0; i < 12 && ((RadialMenuEntry)menu.MenuEntries[menu.SelectedEntry]).Text.DisplayText != entry; i++)
+                Press(Keys.Down);
+            Assert.Equal(entry, ((RadialMenuEntry)menu.MenuEntries[menu.SelectedEntry]).Text.DisplayText);
+            Press(Keys.Enter);
+        }
+
         /// <summary>The session's current stage (a private field of Session).</summary>
         public static object Stage => typeof(Session).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance)
             .GetValue(typeof(Session).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));

@@ -27,16 +27,6 @@ namespace IxteTia.Tests.Game
 
         static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, Private).GetValue(o);
 
-        // Moves the menu on top to the entry and selects it, as a player does with the arrows and Enter.
-        internal static void Choose(GameRun run, string entry)
-        {
-            Assert.True(run.RunUntil(() => GameRun.IsTopActive<MenuScene>(), 5));
-            var menu = (MenuScene)Engine.TopScene;
-            for (int i = 0; i < 12 && ((RadialMenuEntry)menu.MenuEntries[menu.SelectedEntry]).Text.DisplayText != entry; i++)
-                run.Press(Keys.Down);
-            run.Press(Keys.Enter);
-        }
-
         // A player holding fire who steps where the enemy bullets will not be in the next quarter second, keeping to the left middle.
         static Keys[] Dodge()
         {
@@ -75,9 +65,9 @@ namespace IxteTia.Tests.Game
             Assert.True(AeternumGame.IsTrialMode);
             Options.IsFirstRun = true;
             int records = ScoreManager.Records[(int)GameMode.Normal][(int)GameDifficulty.Normal].Count(r => r.Score > 0);
-            Choose(run, "Play Game");
-            Choose(run, "Nah, I'm ready to play!");
-            Choose(run, "Normal");
+            run.Choose("Play Game");
+            run.Choose("Nah, I'm ready to play!");
+            run.Choose("Normal");
             Assert.True(run.RunUntil(() => GameRun.IsTopActive<GameplayScene>() && Session.IsActive, 20));
             Assert.Equal((3, 0), (Session.Lives, Session.Player.Power));
             var stage = Assert.IsType<Stage01>(Get<object>(typeof(Session).GetField("instance", Private).GetValue(null), "stage"));

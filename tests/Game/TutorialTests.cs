@@ -40,7 +40,7 @@ namespace IxteTia.Tests.Game
             Options.IsFirstRun = true;
             Options.Save();
             Options.ShowDialogues = false; // the tutorial shows its dialogues regardless
-            StageOneTests.Choose(run, "Tutorial");
+            run.Choose("Tutorial");
             Assert.True(Dialogue(20, () => new Keys[0]));
             Assert.Equal(GameMode.Tutorial, Session.Mode);
 
