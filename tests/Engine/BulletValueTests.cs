@@ -26,6 +26,7 @@ namespace IxteTia.Tests.Engine
         // direction 2, previous 5, stored 7, stored position straight below
         [Theory]
         [InlineData("Absolute,3", BulletValueType.Absolute, 3f)]
+        [InlineData("3", BulletValueType.Absolute, 3f)]
         [InlineData("relative, 1+2", BulletValueType.Relative, 5f)]
         [InlineData("Multiple,3", BulletValueType.Multiple, 6f)]
         [InlineData("Modulus,3", BulletValueType.Modulus, 2f)]
@@ -42,12 +43,10 @@ namespace IxteTia.Tests.Engine
             Assert.Equal(expected, value.GetValue(new Bullet(), BulletProperty.Direction, 1f), 0.0001f);
         }
 
-        [Theory]
-        [InlineData("3")]
-        [InlineData("Sideways,3")]
-        public void ParseNeedsAKnownTypePrefix(string text)
+        [Fact]
+        public void ParseRejectsAnUnknownTypePrefix()
         {
-            Assert.ThrowsAny<ArgumentException>(() => BulletValue.Parse(text));
+            Assert.ThrowsAny<ArgumentException>(() => BulletValue.Parse("Sideways,3"));
         }
     }
 }

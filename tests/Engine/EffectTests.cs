@@ -18,7 +18,7 @@ namespace IxteTia.Tests.Engine
     [Collection("Graphics")]
     public class EffectTests
     {
-        static Escapement.Engine Start()
+        internal static Escapement.Engine Start()
         {
             // MonoGame allows GL calls only on the thread that first touched it; xunit may run each test on another thread.
             typeof(Effect).Assembly.GetType("Microsoft.Xna.Framework.Threading")
@@ -155,6 +155,34 @@ namespace IxteTia.Tests.Engine
             }
         }
 
+        // Screen over grey 0.5: 0.5 + 0.5 - 0.25 = 0.75.
+        [Fact]
+        public void ScreenBlendLightensWhatIsUnder()
+        {
+            using (var engine = Start())
+            {
+                var target = new RenderTarget2D(engine.GraphicsDevice, 1280, 720);
+                engine.GraphicsDevice.SetRenderTarget(target);
+                engine.GraphicsDevice.Clear(Grey(128));
+                engine.Screen.DrawFullscreenQuad(Texture(1, Grey(128)), Color.White, BlendStates.Screen, null, null);
+                engine.GraphicsDevice.SetRenderTarget(null);
+                Assert.InRange(At(target, 640, 360).R, 190, 194);
+            }
+        }
+
+        [Fact]
+        public void CompositeHandsItsBackbufferToItsFirstCompositor()
+        {
+            using (Start())
+            {
+                var composite = new Composite { UseBackbuffer = true, Compositors = new List<Compositor> { new TransitionComposite() } };
+                composite.Initialize();
+                composite.Backbuffer = Texture(1, Color.Red);
+                composite.Draw(null);
+                Assert.Same(composite.Backbuffer, composite.Compositors[0].Backbuffer);
+            }
+        }
+
         // Serves Textures\bullets as a white texel; the effect comes from the built Content/Effects/BulletEffect.xnb.
         class BulletContent : ContentManager
         {
@@ -183,6 +211,15 @@ namespace IxteTia.Tests.Engine
                 Assert.Equal(Color.Transparent, At(target, 740, 385));
                 Assert.Equal(Color.Transparent, At(target, 740, 460));
                 Assert.Equal(Color.Transparent, At(target, 700, 410));
+
+                // Every bullet of the pool in flight, drawn from where the last frame ended.
+                BulletManager.Clear();
+                for (int i = 0; i < BulletManager.MaxBulletCount; i++)
+                    BulletManager.Fire(BulletManager.DeadBullet, new Bullet { BulletPosition = new Vector2(1f, 0.5f), BulletPositionOld = new Vector2(1f, 0.5f) });
+                engine.GraphicsDevice.SetRenderTarget(target);
+                BulletManager.Draw(new Camera());
+                engine.GraphicsDevice.SetRenderTarget(null);
+                Assert.Equal(BulletManager.DeadBullet.Color, At(target, 740, 410));
             }
         }
     }

@@ -19,7 +19,9 @@ namespace IxteTia.Tests.Engine
         [InlineData("-pi/16", -0.19634954f)]
         [InlineData("sqrt(16)+floor(2.7)*ceil(0.2)", 6f)]
         [InlineData("sin(pi/2)+cos(0)", 2f)]
-        [InlineData("ln(8)", 3f)]
+        [InlineData("ln(e^3)", 3f)]
+        [InlineData("(-2)*3", -6f)]
+        [InlineData("2*-3", -6f)]
         [InlineData("up+downleft", MathF.PI / 4)]
         public void EvaluatesOperatorsFunctionsAndConstants(string infix, float expected)
         {
@@ -29,6 +31,7 @@ namespace IxteTia.Tests.Engine
         [Theory]
         [InlineData("$1*2+1", 3f, 7f)]
         [InlineData("sqrt($1)", 9f, 3f)]
+        [InlineData("$1-1", 3f, 2f)]
         public void ParameterTakesTheArgument(string infix, float p1, float expected)
         {
             Assert.Equal(expected, new Expression(infix).Result(p1), 0.0001f);

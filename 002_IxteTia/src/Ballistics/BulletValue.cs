@@ -142,6 +142,8 @@ namespace IxteTia.Escapement.Ballistics
         public static BulletValue Parse(string value, IFormatProvider format)
         {
             int i = value.IndexOf(',');
+            if (i < 0)
+                return new BulletValue(BulletValueType.Absolute, (Expression)value);
             string typeString = value.Substring(0, i);
             BulletValueType type = (BulletValueType)Enum.Parse(typeof(BulletValueType), typeString, true);
             string expressionString = value.Substring(i + 1, value.Length - i - 1);

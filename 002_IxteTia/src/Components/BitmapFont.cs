@@ -16,6 +16,7 @@ namespace IxteTia.Escapement.Components
         public BitmapCharacter DeepCopy()
         {
             return new BitmapCharacter {
+                Id     = this.Id,
                 X      = this.X,
                 Y      = this.Y,
                 Width  = this.Width,

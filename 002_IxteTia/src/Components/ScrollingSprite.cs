@@ -38,7 +38,7 @@ namespace IxteTia.Escapement.Components
         {
             if (this.targetRate != null)
             {
-                this.targetRateTimer += this.Entity.Scene.Elapsed;
+                this.targetRateTimer += this.Entity != null && this.Entity.Scene != null ? this.Entity.Scene.Elapsed : Timer.Elapsed;
 
                 if (this.targetRateTimer < this.targetRateDuration)
                 {

@@ -208,7 +208,7 @@ namespace IxteTia.Escapement.Components
                     x = 0;
                     size.Y += this.font.CharacterSet.LineHeight;
                 }
-                else
+                else if (font.CharacterSet.ContainsCharacter(text[i]))
                 {
                     ch = font.CharacterSet[text[i]];
 
@@ -235,7 +235,7 @@ namespace IxteTia.Escapement.Components
                     x = 0;
                     size.Y += this.font.CharacterSet.LineHeight;
                 }
-                else
+                else if (font.CharacterSet.ContainsCharacter(str[i]))
                 {
                     ch = font.CharacterSet[str[i]];
 

@@ -95,6 +95,8 @@ namespace IxteTia.Escapement
             WhiteBox = new Texture2D(GraphicsDevice, 2, 2);
             WhiteBox.SetData(new Color[] { Color.White, Color.White, Color.White, Color.White });
 
+            if (Backbuffer != null)
+                Backbuffer.Dispose();
             Backbuffer = new RenderTarget2D(GraphicsDevice, ScreenWidth, ScreenHeight);
         }
 

@@ -177,6 +177,10 @@ namespace IxteTia.Escapement.Rendering
                     x = LineStart(text, i + 1);
                     continue;
                 }
+                if (!set.ContainsCharacter(str[i]))
+                {
+                    continue;
+                }
 
                 BitmapCharacter ch = set[str[i]];
                 if (ch.Width > 0 && ch.Height > 0)
@@ -220,7 +224,8 @@ namespace IxteTia.Escapement.Rendering
             float width = 0f;
             for (int i = start; i < str.Length && str[i] != '\n'; i++)
             {
-                width += text.Font.CharacterSet[str[i]].XAdvance;
+                if (text.Font.CharacterSet.ContainsCharacter(str[i]))
+                    width += text.Font.CharacterSet[str[i]].XAdvance;
             }
             return text.HorizontalAlign == HorizontalAlign.Center ? -width * 0.5f : -width;
         }

@@ -36,11 +36,15 @@ namespace IxteTia.Escapement.Rendering
                 renderTarget.Dispose ();
                 renderTarget = null;
             }
+            foreach(var compositor in Compositors){
+                compositor.Dispose ();
+            }
         }
 
         public override void Draw (Camera camera)
         {
             if (UseBackbuffer) {
+                backbuffer = Backbuffer;
                 for(int i=0; i < Compositors.Count; i++){
                     if (!Compositors[i].IsEnabled) continue;
                     Compositors [i].Backbuffer = backbuffer;

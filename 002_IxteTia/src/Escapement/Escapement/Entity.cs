@@ -318,6 +318,7 @@ namespace IxteTia.Escapement
                     component.Removed();
                     component.Entity = null;
                 }
+                toRemove.Clear();
             }
         }
         /// <summary>

@@ -402,7 +402,7 @@ namespace IxteTia.Escapement.Ballistics
 
             this.bulletEffect.CurrentTechnique.Passes[0].Apply();
 
-            if (this.startBulletIndex > this.currentBulletIndex)
+            if (this.startBulletIndex + this.bullets.Count > BulletManager.MaxBulletCount)
             {
                 this.vertexBuffer.SetData(
                     this.startBulletIndex * 3 * stride,

@@ -152,6 +152,7 @@ namespace IxteTia.Escapement
 
         public virtual void End(){
             RemoveAll();
+            entitiesToAdd.Clear();
             ResolveEntityChanges();
         }
 
@@ -345,7 +346,8 @@ namespace IxteTia.Escapement
 
 
         // Entities passed to remove are only marked here and
-        // taken out of this Scene on the next resolve of entity changes.
+        // taken out of this Scene on the next resolve of entity changes;
+        // one still waiting to be added is just not added.
 
         /// <summary>
         /// Removes the entity.
@@ -353,6 +355,8 @@ namespace IxteTia.Escapement
         /// <param name="entity">Entity.</param>
         public T Remove <T> (T entity) where T : Entity
         {
+            if (entitiesToAdd.Remove(entity))
+                return entity;
             entitiesToRemove.Add(entity);
             entity.MarkedForRemoval = true;
             return entity;

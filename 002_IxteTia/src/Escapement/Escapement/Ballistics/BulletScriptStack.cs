@@ -35,10 +35,11 @@ namespace IxteTia.Escapement.Ballistics
 
         public void Push(BulletAction.Actions actions, byte count)
         {
-            if (((_index += 1) >= (stack.Length)))
+            if (_index + 1 >= stack.Length)
             {
                 throw new ArgumentOutOfRangeException("index");
             }
+            _index += 1;
             stack[_index].Count = count;
             stack[_index].Instruction = 0;
             stack[_index].Actions = actions;

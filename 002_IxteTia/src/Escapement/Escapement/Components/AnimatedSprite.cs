@@ -142,7 +142,8 @@ namespace IxteTia.Escapement.Components
         {
             currentAnimation = animations[animationName];
             frameTime = RandomUtil.NextFloat(0, currentAnimation.FrameLength);
-            SetFrame(currentAnimation.Frames[RandomUtil.NextInt(currentAnimation.Frames.Count)]);
+            currentFrameIndex = RandomUtil.NextInt(currentAnimation.Frames.Count);
+            SetFrame(currentAnimation.Frames[currentFrameIndex]);
         }
 
         /// <summary>

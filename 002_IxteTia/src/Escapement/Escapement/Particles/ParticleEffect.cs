@@ -35,10 +35,10 @@ namespace IxteTia.Escapement.Particles
 
         public override void Update()
         {
-            oldPosition = Entity.Position;
-
             if (AutoEmit)
                 Emit();
+
+            oldPosition = Entity.Position;
 
             var empty = true;
 

@@ -18,7 +18,7 @@ namespace IxteTia.Escapement.Rendering
         public readonly static BlendState Screen = new BlendState()
         {
             ColorSourceBlend = Blend.InverseDestinationColor,
-            ColorDestinationBlend = Blend.InverseSourceAlpha,
+            ColorDestinationBlend = Blend.One,
             ColorBlendFunction = BlendFunction.Add,
 
             AlphaSourceBlend = Blend.SourceAlpha,

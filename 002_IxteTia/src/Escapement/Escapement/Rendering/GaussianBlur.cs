@@ -52,6 +52,11 @@ namespace IxteTia.Escapement.Rendering
                 blurHorizontalTarget.Dispose();
                 blurHorizontalTarget = null;
             }
+            if (Effect != null)
+            {
+                Effect.Dispose();
+                Effect = null;
+            }
         }
 
         private void SetBlurEffectParameters(float dx, float dy,

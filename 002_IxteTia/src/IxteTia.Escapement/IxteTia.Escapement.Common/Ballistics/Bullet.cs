@@ -189,7 +189,7 @@ namespace IxteTia.Escapement.Ballistics {
             }
 
             if (Time > MaxTime - FadeTime) {
-                Color *= (MaxTime - Time) / FadeTime;
+                Color *= (MaxTime - Time) / Math.Min(MaxTime - Time + dt, FadeTime);
             }
 
             if (BulletSpeed != 0.0f) {

@@ -91,7 +91,7 @@ namespace IxteTia.Escapement.Components {
                         RemoveSelf();
                         break;
                     case InterpolatorMode.Loop:
-                        Start(false);
+                        Start(Reverse);
                         break;
                     case InterpolatorMode.Bounce:
                         Start(!Reverse);

@@ -67,7 +67,7 @@ namespace IxteTia.Escapement.Components {
             currentSourceRectangle = newRectangle;
             timer = 0.0f;
             timespan = time;
-            isTransitioning = true;
+            isTransitioning = time > 0.0f;
         }
 
         /// <summary>
@@ -100,6 +100,10 @@ namespace IxteTia.Escapement.Components {
             base.Clone(clone as Graphic);
 
             clone.previousSourceRectangle = previousSourceRectangle;
+            clone.currentSourceRectangle = currentSourceRectangle;
+            clone.timer = timer;
+            clone.timespan = timespan;
+            clone.isTransitioning = isTransitioning;
             return clone;
         }
     }

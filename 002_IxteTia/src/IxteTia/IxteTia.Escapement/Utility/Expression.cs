@@ -193,7 +193,7 @@ namespace IxteTia.Escapement.Utility
                         return (float)Math.Log(arg);
 
                     case "ln":
-                        return (float)Math.Log(arg, 2.0);
+                        return (float)Math.Log(arg);
 
                     case "sqrt":
                         return (float)Math.Sqrt(arg);
@@ -461,6 +461,7 @@ namespace IxteTia.Escapement.Utility
                 }
                 else if (c == '$')
                 {
+                    state = State.Operator;
                     immutable = false;
 
                     reader.Read();
@@ -575,7 +576,7 @@ namespace IxteTia.Escapement.Utility
                     }
                     else if (CharToType.ContainsKey(chr))
                     {
-                        state = State.Operator;
+                        state = CharToType[chr] == TokenType.RightBracket ? State.Operator : State.None;
                         yield return Token.FromType(CharToType[chr]);
                     }
                 }

@@ -38,6 +38,11 @@ namespace IxteTia.Escapement.Rendering
 				renderTarget.Dispose();
 				renderTarget = null;
 			}
+			if (Effect != null)
+			{
+				Effect.Dispose();
+				Effect = null;
+			}
 		}
 
 		public override void Draw(Camera camera)
