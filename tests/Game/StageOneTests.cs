@@ -136,12 +136,14 @@ namespace IxteTia.Tests.Game
             }
         }
 
-        // Before the first wave: a shot grazing the player scores 10 (1 focused); holding fire on an enemy scores its hit and kill.
+        // Before the first wave: a shot grazing the player scores 10 (1 focused); one passing within the sum of the radii (0.04 m and
+        // 0.1 m) grazes on its way in, then hits; holding fire on an enemy scores its hit and kill.
         [Theory]
-        [InlineData(0.5f, true, Keys.None, 10, 1)]
-        [InlineData(0.5f, true, Keys.LeftShift, 1, 1)]
-        [InlineData(0f, false, Keys.LeftControl, 1100, 0)]
-        public void GrazeAndKillScoreAsTheGameCountsThem(float offset, bool shoot, Keys held, long score, int graze)
+        [InlineData(0.5f, true, Keys.None, 10, 1, 3)]
+        [InlineData(0.5f, true, Keys.LeftShift, 1, 1, 3)]
+        [InlineData(0.12f, true, Keys.None, 10, 1, 2)]
+        [InlineData(0f, false, Keys.LeftControl, 1100, 0, 3)]
+        public void GrazeAndKillScoreAsTheGameCountsThem(float offset, bool shoot, Keys held, long score, int graze, int lives)
         {
             StartNormal();
             run.Run(0.6f); // the player has spawned
@@ -154,7 +156,19 @@ namespace IxteTia.Tests.Game
 
             Assert.Equal(score, ScoreManager.Score - score0);
             Assert.Equal(graze, Session.Graze);
-            Assert.Equal(3, Session.Lives);
+            Assert.Equal(lives, Session.Lives);
+            BackToMenu();
+        }
+
+        // The player (0.04 m) touches a Majin Neko (0.2 m) closer than the sum of their radii.
+        [Fact]
+        public void PlayerTouchesACharacterWithinTheSumOfTheirRadii()
+        {
+            StartNormal();
+            var enemy = Session.AddEnemy<MajinNekoRed>(1, Session.Player.Position + new Vector2(0.22f, 0f));
+            Assert.True(Session.Player.CollideWith(enemy));
+            enemy.Position = Session.Player.Position + new Vector2(0.26f, 0f);
+            Assert.False(Session.Player.CollideWith(enemy));
             BackToMenu();
         }
     }

@@ -58,6 +58,20 @@ namespace IxteTia.Tests.Game
             Assert.InRange(enemy.BulletSpeedPrevious, 2f / rate - 1, 2f / rate + 1);
         }
 
+        // A clone goes on from where the original is: a chase from its current point, a vertical follow within its own bounds.
+        [Fact]
+        public void ClonedPathsKeepWhereTheyAreAndTheirBounds()
+        {
+            var chase = new ChasePath(new Vector2(5f, 0f), new Entity(new Vector2(10f, 0f)), 1f);
+            chase.Update(1f);
+            Assert.Equal(new Vector2(6f, 0f), chase.Clone(null).Position);
+
+            var follow = new FollowPathVertical(new Vector2(9f, 0f), new Entity(new Vector2(0f, 3f)), 10f, -1f, 1f, Ease.Linear).Clone(null);
+            follow.Next(1f);
+            follow.Update(2f);
+            Assert.Equal(new Vector2(10f, 1f), follow.Position);
+        }
+
         static Command Create(int behavior, Enemy e, float rate)
         {
             switch (behavior)

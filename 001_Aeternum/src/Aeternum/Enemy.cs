@@ -98,7 +98,7 @@ namespace IxteTia.Aeternum {
 			float distSqr = Geometry.DistanceSquaredOfPointToSegment(Position,
 			                                                         bullet.BulletPosition, bullet.BulletPositionOld);
 
-			float sumSqr = RadiusSquared + bullet.Definition.RadiusSquared;
+			float sumSqr = (Radius + bullet.Definition.Radius) * (Radius + bullet.Definition.Radius);
 			if (distSqr < sumSqr) {
 				OnHit(bullet);
 				return Collision.Hit;

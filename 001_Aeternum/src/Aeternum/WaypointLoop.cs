@@ -69,6 +69,7 @@ namespace IxteTia.Aeternum {
 		public override Path Clone(Path existingInstance) {
 			var clone = existingInstance as WaypointLoop ?? new WaypointLoop();
 			clone.easing = easing;
+			clone.currentSegment = currentSegment;
 			for(int i = 0; i < nodes.Count; i++)
 				clone.nodes.Add(nodes[i]);
 			base.Clone(clone);

@@ -489,11 +489,11 @@ namespace IxteTia.Aeternum
                 if (extendLabelTimer < 0)
                 {
                     extendLabelTimer = 0;
-                    extend.Color = Color.White;
+                    livesText.Color = Color.White;
                 }
                 else
                 {
-                    extend.Color = Color.Lerp(Color.White, Color.Plum, Easing.Transform(Ease.CircEaseIn, extendLabelTimer));
+                    livesText.Color = Color.Lerp(Color.White, Color.Plum, Easing.Transform(Ease.CircEaseIn, extendLabelTimer));
                 }
             }
         }

@@ -100,6 +100,8 @@ namespace IxteTia.Aeternum
             clone.easing = easing;
             clone.start = start;
             clone.end = end;
+            clone.Minimum = Minimum;
+            clone.Maximum = Maximum;
 
             base.Clone(clone);
             return clone;

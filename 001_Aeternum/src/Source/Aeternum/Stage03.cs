@@ -365,6 +365,12 @@ namespace IxteTia.Aeternum
             Session.SetBossDummy();
 
             batt.Path = new WaypointPath(Ease.CubeOut, batt.Position, new Vector2(14, -2));
+
+            yield return Wait[2];
+
+            Session.ShowDialogue(dialogueBattWin);
+            yield return null;
+
             batt.Path.Next(2);
 
             yield return Wait[3];

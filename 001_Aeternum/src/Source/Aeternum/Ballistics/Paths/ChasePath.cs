@@ -59,6 +59,7 @@ namespace IxteTia.Aeternum
 
             cloned.followTarget = followTarget;
             cloned.speed = speed;
+            cloned.current = current;
 
             return cloned;
         }

@@ -239,7 +239,7 @@ namespace IxteTia.Aeternum
             }
 
             float distance = Geometry.DistanceSquaredOfPointToSegment(Position, bullet.BulletPosition, bullet.BulletPositionOld);
-            float distanceSum = RadiusSquared + bullet.Definition.RadiusSquared;
+            float distanceSum = (Radius + bullet.Definition.Radius) * (Radius + bullet.Definition.Radius);
 
             if (distance < distanceSum)
             {
@@ -264,7 +264,7 @@ namespace IxteTia.Aeternum
         public bool CollideWith(Character character)
         {
             float distanceSquared = Vector2.DistanceSquared(Position, character.Position);
-            float distanceSumSquared = RadiusSquared + character.RadiusSquared;
+            float distanceSumSquared = (Radius + character.Radius) * (Radius + character.Radius);
 
             if (distanceSquared < distanceSumSquared)
                 return true;
