@@ -75,7 +75,7 @@ namespace IxteTia.Tests.Engine
             Assert.Equal((new Rectangle(8, 0, 8, 8), new Rectangle(0, 0, 8, 8), 0f), (clone.CurrentSourceRectangle, clone.PreviousSourceRectangle, clone.Amount));
         }
 
-        // An eased change of rate on a sprite outside any scene (as the menus' backgrounds are set up) runs on the engine's clock.
+        // An eased change of rate on a sprite that is in no scene yet runs on the engine's clock.
         [Fact]
         public void AnEasedScrollOutsideASceneRunsOnTheEngineClock()
         {
