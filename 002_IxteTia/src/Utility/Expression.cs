@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 
 namespace IxteTia.Escapement.Utility
@@ -208,7 +209,7 @@ namespace IxteTia.Escapement.Utility
                         return (float)Math.Floor(arg);
 
                     case "abs":
-                        return (float)Math.Abs(arg);
+                        return Math.Abs(arg);
 
                     case "rand":
                         return (float)random.NextDouble() * arg;
@@ -310,9 +311,9 @@ namespace IxteTia.Escapement.Utility
         private static readonly Random random = new Random();
 
         private static readonly Expression zero = new Expression();
-        private static readonly Expression pi = new Expression((float)Math.PI);
-        private static readonly Expression tau = new Expression((float)(2 * Math.PI));
-        private static readonly Expression e = new Expression((float)Math.E);
+        private static readonly Expression pi = new Expression(MathHelper.Pi);
+        private static readonly Expression tau = new Expression(MathHelper.TwoPi);
+        private static readonly Expression e = new Expression(MathHelper.E);
 
         private static readonly StringBuilder sb = new StringBuilder();
 
@@ -519,40 +520,40 @@ namespace IxteTia.Escapement.Utility
                             break;
 
                         case "pi":
-                            yield return Token.FromFloat(3.1415926535f);
+                            yield return Token.FromFloat(MathHelper.Pi);
                             break;
 
                         case "tau":
-                            yield return Token.FromFloat(6.2831853072f);
+                            yield return Token.FromFloat(MathHelper.TwoPi);
                             break;
 
                         case "e":
-                            yield return Token.FromFloat(2.71828182846f);
+                            yield return Token.FromFloat(MathHelper.E);
                             break;
 
                         case "up":
-                            yield return Token.FromFloat(-1 * (3.1415926535f / 2.0f));
+                            yield return Token.FromFloat(Geometry.UP);
                             break;
                         case "upright":
-                            yield return Token.FromFloat(-1 * (3.1415926535f / 4.0f));
+                            yield return Token.FromFloat(Geometry.UP_RIGHT);
                             break;
                         case "right":
-                            yield return Token.FromFloat(0 * (3.1415926535f / 2.0f));
+                            yield return Token.FromFloat(Geometry.RIGHT);
                             break;
                         case "downright":
-                            yield return Token.FromFloat(1 * (3.1415926535f / 4.0f));
+                            yield return Token.FromFloat(Geometry.DOWN_RIGHT);
                             break;
                         case "down":
-                            yield return Token.FromFloat(1 * (3.1415926535f / 2.0f));
+                            yield return Token.FromFloat(Geometry.DOWN);
                             break;
                         case "downleft":
-                            yield return Token.FromFloat(3 * (3.1415926535f / 4.0f));
+                            yield return Token.FromFloat(Geometry.DOWN_LEFT);
                             break;
                         case "left":
-                            yield return Token.FromFloat(2 * (3.1415926535f / 2.0f));
+                            yield return Token.FromFloat(Geometry.LEFT);
                             break;
                         case "upleft":
-                            yield return Token.FromFloat(-3 * (3.1415926535f / 4.0f));
+                            yield return Token.FromFloat(Geometry.UP_LEFT);
                             break;
 
                         default:
