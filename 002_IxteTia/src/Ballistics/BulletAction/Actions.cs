@@ -52,7 +52,7 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
                     }
                     else if (action is Fire)
                     {
-                        BulletManager.Fire((BulletDefinition)(Fire)action, bullet, mu);
+                        BulletManager.Fire((Fire)action, bullet, mu);
                     }
                     else if (action is Repeat)
                     {
@@ -66,7 +66,7 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
                     }
                     else if (action is ChangeSpeed)
                     {
-                        float time = (float)((ChangeSpeed)action).Time.Result();
+                        float time = ((ChangeSpeed)action).Time.Result();
 
                         if (time == 0)
                         {
@@ -80,7 +80,7 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
                     }
                     else if (action is ChangeDirection)
                     {
-                        float time = (float)((ChangeDirection)action).Time.Result();
+                        float time = ((ChangeDirection)action).Time.Result();
 
                         if (time == 0)
                         {
@@ -94,7 +94,7 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
                     }
                     else if (action is ChangeColor)
                     {
-                        float time = (float)((ChangeColor)action).Time.Result();
+                        float time = ((ChangeColor)action).Time.Result();
 
                         if (time == 0)
                         {
@@ -153,9 +153,9 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
         {
             Actions actions = new Actions();
 
-            foreach (IBulletAction def in this)
+            foreach (IBulletAction action in this)
             {
-                actions.Add(def.Clone());
+                actions.Add(action.Clone());
             }
 
             return actions;

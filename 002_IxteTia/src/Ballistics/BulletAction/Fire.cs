@@ -16,8 +16,7 @@ namespace IxteTia.Escapement.Ballistics.BulletAction
 
         public IBulletAction Clone()
         {
-            Fire f = new Fire();
-            return f;
+            return new Fire();
         }
     }
 }
