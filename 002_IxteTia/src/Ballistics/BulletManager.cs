@@ -171,10 +171,10 @@ namespace IxteTia.Escapement.Ballistics
                                 {
                                     bullet.BounceCount--;
 
-                                    Vector2 normal = Vector2.Zero;
-                                    normal.X = (float)Math.Cos(bullet.BulletDirection);
-                                    normal.Y = (float)Math.Sin(bullet.BulletDirection);
-                                    bullet.BulletDirection = (float)Math.Atan2(-normal.Y, normal.X);
+                                    Vector2 heading = Vector2.Zero;
+                                    heading.X = (float)Math.Cos(bullet.BulletDirection);
+                                    heading.Y = (float)Math.Sin(bullet.BulletDirection);
+                                    bullet.BulletDirection = (float)Math.Atan2(-heading.Y, heading.X);
                                 }
 
                                 break;
@@ -215,10 +215,10 @@ namespace IxteTia.Escapement.Ballistics
                                 {
                                     bullet.BounceCount--;
 
-                                    Vector2 normal = Vector2.Zero;
-                                    normal.X = (float)Math.Cos(bullet.BulletDirection);
-                                    normal.Y = (float)Math.Sin(bullet.BulletDirection);
-                                    bullet.BulletDirection = (float)Math.Atan2(-normal.Y, normal.X);
+                                    Vector2 heading = Vector2.Zero;
+                                    heading.X = (float)Math.Cos(bullet.BulletDirection);
+                                    heading.Y = (float)Math.Sin(bullet.BulletDirection);
+                                    bullet.BulletDirection = (float)Math.Atan2(-heading.Y, heading.X);
                                 }
 
                                 break;
@@ -259,10 +259,10 @@ namespace IxteTia.Escapement.Ballistics
                                 {
                                     bullet.BounceCount--;
 
-                                    Vector2 normal = Vector2.Zero;
-                                    normal.X = (float)Math.Cos(bullet.BulletDirection);
-                                    normal.Y = (float)Math.Sin(bullet.BulletDirection);
-                                    bullet.BulletDirection = (float)Math.Atan2(normal.Y, -normal.X);
+                                    Vector2 heading = Vector2.Zero;
+                                    heading.X = (float)Math.Cos(bullet.BulletDirection);
+                                    heading.Y = (float)Math.Sin(bullet.BulletDirection);
+                                    bullet.BulletDirection = (float)Math.Atan2(heading.Y, -heading.X);
                                 }
 
                                 break;
@@ -303,10 +303,10 @@ namespace IxteTia.Escapement.Ballistics
                                 {
                                     bullet.BounceCount--;
 
-                                    Vector2 normal = Vector2.Zero;
-                                    normal.X = (float)Math.Cos(bullet.BulletDirection);
-                                    normal.Y = (float)Math.Sin(bullet.BulletDirection);
-                                    bullet.BulletDirection = (float)Math.Atan2(normal.Y, -normal.X);
+                                    Vector2 heading = Vector2.Zero;
+                                    heading.X = (float)Math.Cos(bullet.BulletDirection);
+                                    heading.Y = (float)Math.Sin(bullet.BulletDirection);
+                                    bullet.BulletDirection = (float)Math.Atan2(heading.Y, -heading.X);
                                 }
 
                                 break;
@@ -489,9 +489,9 @@ namespace IxteTia.Escapement.Ballistics
 
         public static void FireWithRangeCheck(float distance, BulletDefinition def, IBullet source)
         {
-            float d = Vector2.Distance(source.BulletPosition, BulletManager.TargetPosition(source));
+            float targetDistance = Vector2.Distance(source.BulletPosition, BulletManager.TargetPosition(source));
 
-            if (d > distance)
+            if (targetDistance > distance)
                 Fire(def, source);
         }
 
@@ -545,13 +545,13 @@ namespace IxteTia.Escapement.Ballistics
 
                 if ((bullet.IsEnabled) && ((bullet.Definition.Owner & owner) > 0))
                 {
-                    float distance =
+                    float distanceSquared =
                         (position.X - bullet.BulletPosition.X) *
                         (position.X - bullet.BulletPosition.X) +
                         (position.Y - bullet.BulletPosition.Y) *
                         (position.Y - bullet.BulletPosition.Y);
 
-                    if (distance < radiusSquared)
+                    if (distanceSquared < radiusSquared)
                     {
                         if (BulletManager.OnBulletDestroy != null)
                             BulletManager.OnBulletDestroy(bullet, triggerPowerup);
