@@ -9,8 +9,8 @@ namespace IxteTia.Escapement.Scripting
 
         public bool IsComplete {
             get {
-                foreach (IInstruction instuction in instructions.Values) {
-                    if (!instuction.IsComplete) {
+                foreach (IInstruction instruction in instructions.Values) {
+                    if (!instruction.IsComplete) {
                         return false;
                     }
                 }
@@ -29,7 +29,7 @@ namespace IxteTia.Escapement.Scripting
 
         public WaitForAllOf (IInstruction instruction0,IInstruction instruction1,IInstruction instruction2)
         {
-            this.instructions = new Dictionary<int, IInstruction>(2);
+            this.instructions = new Dictionary<int, IInstruction>(3);
 
             this.instructions[0] = instruction0;
             this.instructions[1] = instruction1;
@@ -44,8 +44,8 @@ namespace IxteTia.Escapement.Scripting
 
             this.instructions = new Dictionary<int, IInstruction>(instructions.Length);
 
-            for (int count = 0; count < instructions.Length; ++count) {
-                this.instructions [count] = instructions [count];
+            for (int i = 0; i < instructions.Length; ++i) {
+                this.instructions [i] = instructions [i];
             }
         }
 
