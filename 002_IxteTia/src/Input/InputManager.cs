@@ -73,24 +73,22 @@ namespace IxteTia.Escapement.Input {
 			if (!IsAcceptablePad(controllingPlayer))
 				return false;
 
-			const float threshold = 0.35f;
-
 			if (button == Buttons.LeftThumbstickUp)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y > threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y > ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickRight)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X > threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X > ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickDown)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y < -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y < -ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickLeft)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X < -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X < -ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickUp)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y > threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y > ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickRight)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X > threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X > ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickDown)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y < -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y < -ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickLeft)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X < -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X < -ThumbstickThreshold;
 
 			return CurrentGamePadStates[(int)controllingPlayer].IsButtonDown(button);
 		}
@@ -112,24 +110,22 @@ namespace IxteTia.Escapement.Input {
 			if (!IsAcceptablePad(controllingPlayer))
 				return false;
 
-			const float threshold = 0.35f;
-
 			if (button == Buttons.LeftThumbstickUp)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y > threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y <= threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y > ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y <= ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickRight)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X > threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X <= threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X > ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X <= ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickDown)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y < -threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y >= -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y < -ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.Y >= -ThumbstickThreshold;
 			if (button == Buttons.LeftThumbstickLeft)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X < -threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X >= -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X < -ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Left.X >= -ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickUp)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y > threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y <= threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y > ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y <= ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickRight)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X > threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X <= threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X > ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X <= ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickDown)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y < -threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y >= -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y < -ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.Y >= -ThumbstickThreshold;
 			if (button == Buttons.RightThumbstickLeft)
-				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X < -threshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X >= -threshold;
+				return CurrentGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X < -ThumbstickThreshold && LastGamePadStates[(int)controllingPlayer].ThumbSticks.Right.X >= -ThumbstickThreshold;
 
 			return CurrentGamePadStates[(int)controllingPlayer].IsButtonDown(button) && LastGamePadStates[(int)controllingPlayer].IsButtonUp(button);
 		}
