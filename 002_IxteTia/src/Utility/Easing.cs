@@ -122,11 +122,11 @@ namespace IxteTia.Escapement.Utility {
 		}
 
 		public static float SineIn(float time, float duration) {
-			return -1f * (float)Math.Cos((double)(time / duration) * (Math.PI / 2.0)) + 1f;
+			return -1f * (float)Math.Cos((time / duration) * (Math.PI / 2.0)) + 1f;
 		}
 
 		public static float SineOut(float time, float duration) {
-			return (float)Math.Sin((double)(time / duration) * (Math.PI / 2.0));
+			return (float)Math.Sin((time / duration) * (Math.PI / 2.0));
 		}
 
 		public static float SineInOut(float time, float duration) {
@@ -183,7 +183,7 @@ namespace IxteTia.Escapement.Utility {
 		}
 
 		public static float ElasticIn(float time, float duration) {
-			return -1f * (float)(Math.Sqrt(1.0 - (double)((time /= duration) * time)) - 1.0);
+			return -1f * (float)(Math.Sqrt(1.0 - (time /= duration) * time) - 1.0);
 		}
 
 		public static float ElasticOut(float time, float duration) {
@@ -292,7 +292,7 @@ namespace IxteTia.Escapement.Utility {
 		}
 
 		public static float Step(float x, int n, int numEntries, float overlap) {
-			var ret = (x - (1f - overlap) * n / (float)(numEntries - 1)) / overlap;
+			var ret = (x - (1f - overlap) * n / (numEntries - 1)) / overlap;
 
 			if (ret < 0f)
 				return 0f;
