@@ -15,7 +15,7 @@ namespace IxteTia.Escapement.Utility
 
 		public static float DistanceSquaredOfPointToSegment(Vector2 p, Vector2 s0, Vector2 s1)
 		{
-			// Return minimum distance between line segment s0s1 and point p.
+			// Return minimum squared distance between line segment s0s1 and point p.
 
 			Vector2 v = Vector2.Zero;
 			Vector2 w = Vector2.Zero;
@@ -64,7 +64,7 @@ namespace IxteTia.Escapement.Utility
 
 		public static void DistanceSquaredOfPointToSegment(ref Vector2 p, ref Vector2 s0, ref Vector2 s1, out float distanceSquared)
 		{
-			// Return minimum distance between line segment s0s1 and point p.
+			// Return minimum squared distance between line segment s0s1 and point p.
 
 			Vector2 v = Vector2.Zero;
 			Vector2 w = Vector2.Zero;
