@@ -53,7 +53,7 @@ namespace IxteTia.Escapement.Ballistics
 
         public static implicit operator BulletValue(string expression)
         {
-            return new BulletValue(BulletValueType.Absolute, (Expression)expression);
+            return new BulletValue(BulletValueType.Absolute, expression);
         }
 
         #region Methods.
@@ -143,11 +143,11 @@ namespace IxteTia.Escapement.Ballistics
         {
             int i = value.IndexOf(',');
             if (i < 0)
-                return new BulletValue(BulletValueType.Absolute, (Expression)value);
+                return new BulletValue(BulletValueType.Absolute, value);
             string typeString = value.Substring(0, i);
             BulletValueType type = (BulletValueType)Enum.Parse(typeof(BulletValueType), typeString, true);
             string expressionString = value.Substring(i + 1, value.Length - i - 1);
-            return new BulletValue(type, (Expression)expressionString);
+            return new BulletValue(type, expressionString);
         }
 
         #endregion
