@@ -101,8 +101,8 @@ namespace IxteTia.Escapement.Utility
             var nfi = NumberFormatInfo.GetInstance(formatProvider);
             var min = Minimum.ToString(format, nfi);
             var max = Maximum.ToString(format, nfi);
-            var g = nfi.NumberGroupSeparator;
-            return string.Format(formatProvider, "[{0}{1}{2}]", min, g, max);
+            var separator = nfi.NumberGroupSeparator;
+            return string.Format(formatProvider, "[{0}{1}{2}]", min, separator, max);
         }
 
         public class RangeReader : ContentTypeReader<Range>
