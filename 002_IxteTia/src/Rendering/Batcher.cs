@@ -1,4 +1,3 @@
-// Written for the MonoGame port: the first commit had only the callers of the engine's renderer, not the renderer itself.
 // World units are metres; the batch works in world pixels (metres * Global.PixelsPerMeter) with y pointing down, the space of
 // Camera.ViewMatrix and of BasicBatchEffect's projection (viewport centred on the camera position). A graphic's local space is
 // texels measured from its Origin, scaled, rotated, placed at Position (metres) and then carried by its Entity (Entity.Transform).
