@@ -121,7 +121,7 @@ namespace IxteTia.Escapement
                 view = Matrix.Identity;
                 if (position != Vector2.Zero)
                 {
-                    view *= Matrix.CreateTranslation(-position.X * 100f, -position.Y * 100f, 0f);
+                    view *= Matrix.CreateTranslation(-position.X * Global.PixelsPerMeter, -position.Y * Global.PixelsPerMeter, 0f);
                 }
                 if (rotation != 0)
                 {

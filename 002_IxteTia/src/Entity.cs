@@ -128,37 +128,37 @@ namespace IxteTia.Escapement
         
         public void Transform(ref Vector2 input)
         {
-            var a = (float)Math.Cos(rotation);
-            var b = (float)Math.Sin(rotation);
+            var cos = (float)Math.Cos(rotation);
+            var sin = (float)Math.Sin(rotation);
             var x = input.X;
             var y = input.Y;
-            input.X = ((((x * a) - (y * b)) * scale.X) + (position.X * 100f));
-            input.Y = ((((y * a) + (x * b)) * scale.Y) + (position.Y * 100f));
+            input.X = ((((x * cos) - (y * sin)) * scale.X) + (position.X * Global.PixelsPerMeter));
+            input.Y = ((((y * cos) + (x * sin)) * scale.Y) + (position.Y * Global.PixelsPerMeter));
         }
 
         public void Transform(Vector2[] points)
         {
-            var a = (float)Math.Cos(rotation);
-            var b = (float)Math.Sin(rotation);
+            var cos = (float)Math.Cos(rotation);
+            var sin = (float)Math.Sin(rotation);
             for (var i = 0; i < points.Length; i++)
             {
                 var x = points[i].X;
                 var y = points[i].Y;
-                points[i].X = ((((x * a) - (y * b)) * scale.X) + (position.X * 100f));
-                points[i].Y = ((((y * a) + (x * b)) * scale.Y) + (position.Y * 100f));
+                points[i].X = ((((x * cos) - (y * sin)) * scale.X) + (position.X * Global.PixelsPerMeter));
+                points[i].Y = ((((y * cos) + (x * sin)) * scale.Y) + (position.Y * Global.PixelsPerMeter));
             }
         }
 
         public void Transform( Vector2[] points, int startVertex, int vertexCount)
         {
-            var a = (float)Math.Cos(rotation);
-            var b = (float)Math.Sin(rotation);
+            var cos = (float)Math.Cos(rotation);
+            var sin = (float)Math.Sin(rotation);
             for (var i = startVertex; i < startVertex + vertexCount; i++)
             {
                 var x = points[i].X;
                 var y = points[i].Y;
-                points[i].X = ((((x * a) - (y * b)) * scale.X) + (position.X * 100f));
-                points[i].Y = ((((y * a) + (x * b)) * scale.Y) + (position.Y * 100f));
+                points[i].X = ((((x * cos) - (y * sin)) * scale.X) + (position.X * Global.PixelsPerMeter));
+                points[i].Y = ((((y * cos) + (x * sin)) * scale.Y) + (position.Y * Global.PixelsPerMeter));
             }
         }
 
