@@ -35,7 +35,7 @@ namespace IxteTia.Escapement.Components
 		public int FramesPerSecond
 		{
 			get { return (int)(1.0f / frameLength); }
-			set { frameLength = (float)Math.Max(1.0f / (float)value, 0.001f); }
+			set { frameLength = Math.Max(1.0f / value, 0.001f); }
 		}
 
 		[ContentSerializer(FlattenContent = true, CollectionItemName = "Frame")]

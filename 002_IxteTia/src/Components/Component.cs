@@ -61,17 +61,16 @@ namespace IxteTia.Escapement.Components
 
 		public virtual Component Clone(Component existingInstance)
 		{
-			Component existingComponent = existingInstance;
-			if (existingComponent == null)
+			if (existingInstance == null)
 			{
 				throw new ArgumentNullException("existingInstance");
 			}
 
-			existingComponent.IsActive = IsActive;
-			existingComponent.IsVisible = IsVisible;
-			existingComponent.Depth = Depth;
+			existingInstance.IsActive = IsActive;
+			existingInstance.IsVisible = IsVisible;
+			existingInstance.Depth = Depth;
 
-			return existingComponent;
+			return existingInstance;
 		}
 
 		#endregion

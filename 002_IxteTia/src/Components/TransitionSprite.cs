@@ -97,7 +97,7 @@ namespace IxteTia.Escapement.Components {
         public override Component Clone(Component existingInstance) {
             TransitionSprite clone = (existingInstance as TransitionSprite) ?? new TransitionSprite();
 
-            base.Clone(clone as Graphic);
+            base.Clone(clone);
 
             clone.previousSourceRectangle = previousSourceRectangle;
             clone.currentSourceRectangle = currentSourceRectangle;
