@@ -9,7 +9,7 @@ namespace IxteTia.Escapement.Rendering
         RenderTarget2D blurVerticalTarget;
         RenderTarget2D blurHorizontalTarget;
 
-        const int Sample_Count = 11;
+        const int SampleCount = 11;
         Vector4[] sampleOffsetsHoriz;
         Vector4[] sampleOffsetsVert;
         float[] sampleWeightsHoriz;
@@ -19,10 +19,10 @@ namespace IxteTia.Escapement.Rendering
 
         public override void Initialize()
         {
-            sampleOffsetsHoriz = new Vector4[Sample_Count];
-            sampleOffsetsVert = new Vector4[Sample_Count];
-            sampleWeightsHoriz = new float[Sample_Count];
-            sampleWeightsVert = new float[Sample_Count];
+            sampleOffsetsHoriz = new Vector4[SampleCount];
+            sampleOffsetsVert = new Vector4[SampleCount];
+            sampleWeightsHoriz = new float[SampleCount];
+            sampleWeightsVert = new float[SampleCount];
             Viewport viewport = Engine.Instance.GraphicsDevice.Viewport;
 
             // Calculate sample offsets at half resolution
@@ -85,7 +85,7 @@ namespace IxteTia.Escapement.Rendering
                 offsets[i * 2 + 1] = delta;
                 offsets[i * 2 + 2] = -delta;
             }
-            for (int i = 0; i < Sample_Count; i++)
+            for (int i = 0; i < SampleCount; i++)
                 weights[i] /= totalWeight;
         }
 

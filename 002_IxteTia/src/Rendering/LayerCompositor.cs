@@ -51,11 +51,10 @@ namespace IxteTia.Escapement.Rendering
                 Engine.Instance.GraphicsDevice.Clear(ClearColor);
             }
 
-            foreach (string layer in LayerNames)
+            foreach (string layerName in LayerNames)
             {
-                Layer lastRenderedLayer = camera.Scene.GetLayerByName(layer);
-                Layer toRenderLayer = camera.Scene.GetLayerByName(layer);
-                toRenderLayer.Draw(camera);
+                Layer layer = camera.Scene.GetLayerByName(layerName);
+                layer.Draw(camera);
             }
 
             if (UseBackbuffer)
