@@ -7,7 +7,7 @@ namespace IxteTia.Escapement.Particles
     /// </summary>
     public sealed class ParticleManager
     {
-        public static bool IsInitalized { get { return instance != null; } }
+        public static bool IsInitialized { get { return instance != null; } }
         public static int Count { get { return instance == null ? 0 : instance.particles.Length - instance.pool.Count; } }
 
         private static ParticleManager instance;
@@ -61,14 +61,14 @@ namespace IxteTia.Escapement.Particles
 
             for (int i = 0; i < instance.particles.Length; i++)
             {
-                var p = instance.particles[i];
+                var particle = instance.particles[i];
 
-                if (p.Emitter != null)
+                if (particle.Emitter != null)
                 {
-                    p.Emitter.Remove(p);
+                    particle.Emitter.Remove(particle);
                 }
 
-                instance.pool.Enqueue(p);
+                instance.pool.Enqueue(particle);
             }
         }
     }
