@@ -20,8 +20,7 @@ namespace IxteTia.Escapement {
         }
 
         public static void Update(GameTime gameTime) {
-            TimeSpan elapsedTimeSpan = gameTime.ElapsedGameTime;
-            Timer.elapsed = (float)(elapsedTimeSpan.TotalMilliseconds * 0.001);
+            Timer.elapsed = (float)(gameTime.ElapsedGameTime.TotalMilliseconds * 0.001);
             Timer.total = gameTime.TotalGameTime.TotalMilliseconds;
         }
 
