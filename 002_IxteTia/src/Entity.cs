@@ -276,10 +276,10 @@ namespace IxteTia.Escapement
             var i = 0;
             while (i < Components.Count)
             {
-                var c = Components[i] as T;
-                if (c != null && pred(c))
+                var component = Components[i] as T;
+                if (component != null && pred(component))
                 {
-                    yield return c;
+                    yield return component;
                 }
                 i ++;
             }
