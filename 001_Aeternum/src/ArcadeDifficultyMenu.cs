@@ -28,7 +28,7 @@ namespace IxteTia.Aeternum
 		{
 			ShowTooltip = true;
 
-			CirclePositon = new Vector2(-1, 1.5f);
+			CirclePosition = new Vector2(-1, 1.5f);
 			CircleRadius = new Vector2(4, 1.5f);
 
 			this.gameStartDescription = gameStartDescription;

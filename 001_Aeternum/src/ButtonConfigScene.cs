@@ -153,7 +153,7 @@ namespace IxteTia.Aeternum
         {
             ButtonCancel = true;
 
-            CirclePositon = new Vector2(0.5f, 0);
+            CirclePosition = new Vector2(0.5f, 0);
             CircleRadius = new Vector2(2f, 2.5f);
 
             // Create our menu entries

@@ -19,7 +19,7 @@ namespace IxteTia.Aeternum
         {
             TransitionOnTime = TimeSpan.FromSeconds(0.5f);
             TransitionOffTime = TimeSpan.FromSeconds(0.5f);
-            CirclePositon = new Vector2(0, 1);
+            CirclePosition = new Vector2(0, 1);
             CircleRadius = new Vector2(0, 2.5f);
             EntryRotationFactor = 0.0f;
             ShowTooltip = false;

@@ -33,7 +33,7 @@ namespace IxteTia.Aeternum
 			this.scoreIndex = scoreIndex;
 			this.TransitionOnTime = TimeSpan.FromSeconds(0.5);
 			this.TransitionOffTime = TimeSpan.FromSeconds(0.5);
-			this.CirclePositon = new Vector2(0, 1);
+			this.CirclePosition = new Vector2(0, 1);
 			this.CircleRadius = new Vector2(0, 2.5f);
 			this.EntryRotationFactor = 0;
 			this.ShowTooltip = false;

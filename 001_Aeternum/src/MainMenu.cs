@@ -47,7 +47,7 @@ namespace IxteTia.Aeternum
                 VerticalAlign = VerticalAlign.Baseline
             };
 
-            CirclePositon = new Vector2(-1f, 1.5f);
+            CirclePosition = new Vector2(-1f, 1.5f);
             CircleRadius = new Vector2(4f, 1.5f);
 
             // Create our menu entries

@@ -21,7 +21,7 @@ namespace IxteTia.Aeternum
 		{
 			ButtonCancel = true;
 			ShowTooltip = false;
-			CirclePositon = new Vector2(0.5f, 0f);
+			CirclePosition = new Vector2(0.5f, 0f);
 			CircleRadius = new Vector2(2f, 2.5f);
 
 			this.soundVolumeEntry = new RadialMenuEntry(this, string.Format("Sound Volume: {0:0%}", AudioManager.SoundVolume), "Change the volume of sound effects.");

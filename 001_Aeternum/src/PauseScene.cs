@@ -24,7 +24,7 @@ namespace IxteTia.Aeternum
 			this.TransitionOffTime = TimeSpan.FromSeconds (0.2);
 			EntryRotationFactor = MathHelper.Pi * 0.2f;
 			CircleRadius = new Vector2(2f);
-			CirclePositon = new Vector2(0f);
+			CirclePosition = new Vector2(0f);
 			ButtonCancel = false;
 
 			this.resumeEntry = new RadialMenuEntry(this, "Resume", "Return to playing");
@@ -103,11 +103,11 @@ namespace IxteTia.Aeternum
 
 			if (coveredByOtherScene)
 			{
-				CirclePositon = new Vector2(-4f, -0.6f);
+				CirclePosition = new Vector2(-4f, -0.6f);
 			}
 			else
 			{
-				CirclePositon = new Vector2(0f, 0f);
+				CirclePosition = new Vector2(0f, 0f);
 			}
 
 			background.Color = Color.Black * 0.3f * Easing.Transform(Ease.QuadraticInOut, 1 - TransitionPosition);

@@ -29,7 +29,7 @@ namespace IxteTia.Aeternum
         {
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
-            CirclePositon = new Vector2(0, 1.5f);
+            CirclePosition = new Vector2(0, 1.5f);
             CircleRadius = new Vector2(0, 2.5f);
             EntryRotationFactor = 0;
             ShowTooltip = false;

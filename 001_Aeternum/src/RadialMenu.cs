@@ -25,7 +25,7 @@ namespace IxteTia.Aeternum
 
         #endregion
 
-        public Vector2 CirclePositon;
+        public Vector2 CirclePosition;
         public Vector2 CircleRadius;
 
         float timer;
@@ -66,10 +66,10 @@ namespace IxteTia.Aeternum
             for (int i = 0; i < MenuEntries.Count; i++)
             {
                 var entry = (RadialMenuEntry)MenuEntries[i];
-                float t = i - SelectedEntry;
-                float r = Easing.Transform(Ease.Linear, TransitionPosition);
+                float offset = i - SelectedEntry;
+                float turn = Easing.Transform(Ease.Linear, TransitionPosition);
 
-                entry.Text.Depth = -(int)Math.Abs(i - SelectedEntry);
+                entry.Text.Depth = -Math.Abs(i - SelectedEntry);
 
                 if (SceneState == SceneState.TransitionOff)
                 {
@@ -79,22 +79,22 @@ namespace IxteTia.Aeternum
                     }
                     else
                     {
-                        entry.Position.X = (float)(Math.Cos(t / 3.5f) * CircleRadius.X + CirclePositon.X);
-                        entry.Position.Y = (float)(Math.Sin(t / 3.5f) * CircleRadius.Y + CirclePositon.Y + Easing.Transform(Ease.QuadraticOut, Easing.Step(TransitionPosition, i, MenuEntries.Count, 0.6f)) * 3.5f);
+                        entry.Position.X = (float)(Math.Cos(offset / 3.5f) * CircleRadius.X + CirclePosition.X);
+                        entry.Position.Y = (float)(Math.Sin(offset / 3.5f) * CircleRadius.Y + CirclePosition.Y + Easing.Transform(Ease.QuadraticOut, Easing.Step(TransitionPosition, i, MenuEntries.Count, 0.6f)) * 3.5f);
                     }
                 }
                 else
                 {
-                    entry.Position.X = (float)(Math.Cos(t / 3.5f - r) * CircleRadius.X + CirclePositon.X);
-                    entry.Position.Y = (float)(Math.Sin(t / 3.5f - r) * CircleRadius.Y + CirclePositon.Y);
+                    entry.Position.X = (float)(Math.Cos(offset / 3.5f - turn) * CircleRadius.X + CirclePosition.X);
+                    entry.Position.Y = (float)(Math.Sin(offset / 3.5f - turn) * CircleRadius.Y + CirclePosition.Y);
 
                     if (MenuEntries.Count <= 1) entry.EntryEntity.Rotation = 0;
-                    else entry.EntryEntity.Rotation = (((float)t / (MenuEntries.Count - 1)) * EntryRotationFactor);
+                    else entry.EntryEntity.Rotation = ((offset / (MenuEntries.Count - 1)) * EntryRotationFactor);
 
                     if (i != SelectedEntry)
                     {
-                        entry.Position.X += (float)Math.Cos(timer + t * MathHelper.TwoPi / 16) * 0.05f;
-                        entry.Position.Y += (float)Math.Sin(timer + t * MathHelper.TwoPi / 16) * 0.05f;
+                        entry.Position.X += (float)Math.Cos(timer + offset * MathHelper.TwoPi / 16) * 0.05f;
+                        entry.Position.Y += (float)Math.Sin(timer + offset * MathHelper.TwoPi / 16) * 0.05f;
                     }
                 }
             }
@@ -124,9 +124,9 @@ namespace IxteTia.Aeternum
 
             entry.AddToMenu(this, onSelected);
 
-            float t = MenuEntries.Count - SelectedEntry;
-            entry.Position.X = entry.EntryEntity.X = (float)(Math.Cos(t / 3.5f) * CircleRadius.X * 1.5f + CirclePositon.X);
-            entry.Position.Y = entry.EntryEntity.Y = (float)(Math.Sin(t / 3.5f) * CircleRadius.Y * 1.5f + CirclePositon.Y);
+            float offset = MenuEntries.Count - SelectedEntry;
+            entry.Position.X = entry.EntryEntity.X = (float)(Math.Cos(offset / 3.5f) * CircleRadius.X * 1.5f + CirclePosition.X);
+            entry.Position.Y = entry.EntryEntity.Y = (float)(Math.Sin(offset / 3.5f) * CircleRadius.Y * 1.5f + CirclePosition.Y);
         }
     }
 }

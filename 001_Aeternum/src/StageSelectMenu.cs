@@ -21,7 +21,7 @@ namespace IxteTia.Aeternum
 			this.ShowTooltip = true;
 			this.ButtonCancel = true;
 			
-			this.CirclePositon = new Vector2(-1.0f, 1.5f);
+			this.CirclePosition = new Vector2(-1.0f, 1.5f);
 			this.CircleRadius = new Vector2(4.0f, 1.5f);
 			
 			this.gameStartDescription = gameStartDescription;
