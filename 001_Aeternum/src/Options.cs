@@ -101,11 +101,11 @@ namespace IxteTia.Aeternum
 
         private static void SaveOptionsToStream(Stream stream)
         {
-            XmlWriterSettings options = new XmlWriterSettings { Indent = true };
+            XmlWriterSettings settings = new XmlWriterSettings { Indent = true };
 
             try
             {
-                using (XmlWriter xml = XmlWriter.Create(stream, options))
+                using (XmlWriter xml = XmlWriter.Create(stream, settings))
                 {
                     xml.WriteStartDocument();
                     xml.WriteStartElement("Options");
@@ -178,7 +178,7 @@ namespace IxteTia.Aeternum
             AeternumGame.SaveDevice.FileExistsAsync("Aeternum", SaveFileName, loadSentinel);  
         }
 
-        public static void OnFileExistsCompleted(object f, FileExistsCompletedEventArgs e)
+        public static void OnFileExistsCompleted(object sender, FileExistsCompletedEventArgs e)
         {
             if (ReferenceEquals(e.UserState, loadSentinel))
             {

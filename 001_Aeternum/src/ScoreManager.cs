@@ -160,8 +160,8 @@ namespace IxteTia.Aeternum
                 pPosX = 1f;
             }
             // calculate score
-            long score = (long)((1000f + Session.Rank * 3000f) * pPosX * (0.2f + Session.Graze * 0.001f));
-            Score += score;
+            long points = (long)((1000f + Session.Rank * 3000f) * pPosX * (0.2f + Session.Graze * 0.001f));
+            Score += points;
             pickups++;
 
             if (pickups % 100 == 0)
@@ -215,7 +215,7 @@ namespace IxteTia.Aeternum
 
         static object loadSentinel = new object();
 
-        public static void OnFileExistsCompleted(object f, FileExistsCompletedEventArgs e)
+        public static void OnFileExistsCompleted(object sender, FileExistsCompletedEventArgs e)
         {
             if (ReferenceEquals(e.UserState, loadSentinel))
             {
@@ -234,10 +234,10 @@ namespace IxteTia.Aeternum
         {
             try
             {
-                using (System.Xml.XmlReader xmlr = System.Xml.XmlReader.Create(stream))
+                using (XmlReader reader = XmlReader.Create(stream))
                 {
-                    System.Xml.Serialization.XmlSerializer xmlr_serializer = new System.Xml.Serialization.XmlSerializer(typeof(RecordList));
-                    records = xmlr_serializer.Deserialize(xmlr) as RecordList;
+                    XmlSerializer serializer = new XmlSerializer(typeof(RecordList));
+                    records = serializer.Deserialize(reader) as RecordList;
                 }
             }
             catch (System.Exception ex)
@@ -251,10 +251,10 @@ namespace IxteTia.Aeternum
         public static void Save()
         {
             if (AeternumGame.SaveDevice.IsReady)
-                AeternumGame.SaveDevice.SaveAsync("Aeternum", RecordsFileName, (Stream stream) => { SaveOptionsToStream(stream); });
+                AeternumGame.SaveDevice.SaveAsync("Aeternum", RecordsFileName, (Stream stream) => { SaveRecordsToStream(stream); });
         }
 
-        static void SaveOptionsToStream(Stream stream)
+        static void SaveRecordsToStream(Stream stream)
         {
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
