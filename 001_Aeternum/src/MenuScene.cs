@@ -20,7 +20,7 @@ namespace IxteTia.Aeternum
 	/// <summary>
 	/// Represents a menu
 	/// </summary>
-	class MenuScene : IxteTia.Escapement.Scene
+	class MenuScene : Scene
 	{
         /// <summary>
 		/// Gets a value indicating the current menu direction.

@@ -12,28 +12,28 @@ using static IxteTia.Escapement.Global;
 
 namespace IxteTia.Aeternum
 {
-	internal class RecordsScene : IxteTia.Escapement.Scene
+	internal class RecordsScene : Scene
 	{
-		private IxteTia.Escapement.Components.Sprite backgroundFade;
-		private IxteTia.Escapement.Entity background;
-		private IxteTia.Escapement.Components.BorderedSprite backgroundTexture;
+		private Sprite backgroundFade;
+		private Entity background;
+		private BorderedSprite backgroundTexture;
 
-		private IxteTia.Escapement.Components.Text modeText;
-		private IxteTia.Escapement.Components.Text difficultyText;
+		private Text modeText;
+		private Text difficultyText;
 		private PadButton modeBack;
 		private PadButton modeForward;
 		private PadButton diffBack;
 		private PadButton diffForward;
 
-		private System.Collections.Generic.List<Record> records;
+		private List<Record> records;
 
-		private System.Collections.Generic.List<IxteTia.Aeternum.GameMode> modes = new System.Collections.Generic.List<IxteTia.Aeternum.GameMode>() {
+		private List<GameMode> modes = new List<GameMode>() {
 			GameMode.Normal, GameMode.Arcade, GameMode.Pacifist };
-		private System.Collections.Generic.List<System.String> modeNames = new System.Collections.Generic.List<System.String>() {
+		private List<string> modeNames = new List<string>() {
 			"Normal", "Arcade", "Pacifist" };
-		private System.Collections.Generic.List<IxteTia.Aeternum.GameDifficulty> difficulties = new System.Collections.Generic.List<IxteTia.Aeternum.GameDifficulty>() {
+		private List<GameDifficulty> difficulties = new List<GameDifficulty>() {
 			GameDifficulty.Normal, GameDifficulty.Hard, GameDifficulty.Demonic, GameDifficulty.Lunatic };
-		private System.Collections.Generic.List<System.String> difficultyNames = new System.Collections.Generic.List<System.String>() {
+		private List<string> difficultyNames = new List<string>() {
 			"Normal", "Hard", "Demonic", "Lunatic" };
 
 		private int currentMode;
@@ -64,7 +64,7 @@ namespace IxteTia.Aeternum
 			TransitionOnTime = TimeSpan.FromSeconds(0.5);
 			TransitionOffTime = TimeSpan.FromSeconds(0.5);
 
-			this.backgroundFade = new Escapement.Components.Sprite(Screen.WhiteBox, new Vector2(0f, 0f))
+			this.backgroundFade = new Sprite(Screen.WhiteBox, new Vector2(0f, 0f))
 			{
 				Depth = -1000,
 				Scale = new Vector2(640f, 360f),
@@ -76,7 +76,7 @@ namespace IxteTia.Aeternum
 				Position = PixelsToMeters(640, 0),
 				Color = Color.Transparent,
 			};
-			background.Add(backgroundTexture = new Escapement.Components.BorderedSprite(Fonts.TextboxTexture, new Vector2(560f, 0f))
+			background.Add(backgroundTexture = new BorderedSprite(Fonts.TextboxTexture, new Vector2(560f, 0f))
 				{
 					Position = PixelsToMeters(0, 160),
 					Color = Fonts.WindowColor,
@@ -108,8 +108,8 @@ namespace IxteTia.Aeternum
 				Position = PixelsToMeters (150, 145),
 			});
 
-			records = new System.Collections.Generic.List<Record> (10);
-			for (System.Int32 i = 0; i < 10; i++)
+			records = new List<Record> (10);
+			for (int i = 0; i < 10; i++)
 			{
 				var record = new Record (i) {
 					Position = PixelsToMeters (160, i * 45 + 185),
@@ -135,7 +135,7 @@ namespace IxteTia.Aeternum
 			MainLayer.Add (diffBack);
 			MainLayer.Add (diffForward);
 
-			for (System.Int32 i = 0; i < 10; i++)
+			for (int i = 0; i < 10; i++)
 			{
 				Add (records [i]);
 			}
@@ -205,7 +205,7 @@ namespace IxteTia.Aeternum
 			if (!ScoreManager.Records.ContainsKey ((int)mode))
 				ScoreManager.InitializeMode (mode);
 
-			for (System.Int32 i = 0; i < 10; i++)
+			for (int i = 0; i < 10; i++)
 			{
 				ScoreRecord record = ScoreManager.Records [(int)mode] [(int)difficulty] [i];
 
@@ -225,7 +225,7 @@ namespace IxteTia.Aeternum
 		{
 			backgroundFade.Color = Color.Black * 0.5f * (1f - TransitionPosition);
 			background.Color = Color.White * Easing.Transform (Ease.BackOut, 1 - TransitionPosition);
-			for (System.Int32 i = 0; i < 10; i++)
+			for (int i = 0; i < 10; i++)
 			{
 				records [i].Color = Color.White * Easing.Transform (Ease.ExpoOut, 1 - TransitionPosition);
 			}
