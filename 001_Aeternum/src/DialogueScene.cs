@@ -51,7 +51,7 @@ namespace IxteTia.Aeternum
         {
             base.Begin();
 
-            MainLayer.SortComparer = IxteTia.Escapement.Components.DepthComparer.Instance;
+            MainLayer.SortComparer = DepthComparer.Instance;
             MainCamera.Compositor.ClearColor = Color.Transparent;
             MainCamera.Position = Global.PixelsToMeters(0, 360);
 
@@ -123,7 +123,7 @@ namespace IxteTia.Aeternum
                 {
                     Depth = 120,
                     SourceRectangle = new Rectangle(384, 32, 128, 40),
-                    Origin = new Vector2(0,  026),
+                    Origin = new Vector2(0, 26),
                     Color = Color.LightGray,
                     Position = Global.PixelsToMeters(-460, 190)
                 }
@@ -140,7 +140,7 @@ namespace IxteTia.Aeternum
                 {
                     Depth = 120,
                     SourceRectangle = new Rectangle(384, 0, 128, 32),
-                    Origin = new Vector2(128,  026),
+                    Origin = new Vector2(128, 26),
                     Color = Color.LightGray,
                     Position = Global.PixelsToMeters(460, 190)
                 }

@@ -24,7 +24,7 @@ namespace IxteTia.Aeternum
 			Color = Color.Transparent;
 
 			this.number = new Text (Fonts.MenuFont, (number+1).ToString ()) {
-				Position = PixelsToMeters (000, 0),
+				Position = PixelsToMeters (0, 0),
 				HorizontalAlign = HorizontalAlign.Right,
 				VerticalAlign = VerticalAlign.Center,
 			};
