@@ -9,7 +9,7 @@ namespace IxteTia.Aeternum {
 	internal class EndCredit : Entity {
 		private Text creditTitle;
 		private List<Text> creditTexts;
-		private float timer, Timespan = 8f;
+		private float timer, duration = 8f;
 
 		public EndCredit(string title, params string[] credits) {
 			Color = Color.Transparent;
@@ -43,7 +43,7 @@ namespace IxteTia.Aeternum {
 		public override void Update() {
 			base.Update();
 
-			if(timer > Timespan) {
+			if(timer > duration) {
 				RemoveSelf();
 				return;
 			}
@@ -51,7 +51,7 @@ namespace IxteTia.Aeternum {
 			timer += Scene.Elapsed;
 
 			if(timer < 1f) Color = Color.White * Easing.Transform(Ease.ElasticOut20, timer / 1f);
-			else if(timer > Timespan - 1f) Color = Color.White * Easing.Transform(Ease.ElasticOut20, MathHelper.Min((Timespan - timer) / 1f, 1f));
+			else if(timer > duration - 1f) Color = Color.White * Easing.Transform(Ease.ElasticOut20, MathHelper.Min((duration - timer) / 1f, 1f));
 		}
 	}
 }

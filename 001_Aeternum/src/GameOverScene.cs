@@ -52,10 +52,10 @@ namespace IxteTia.Aeternum
 			this.background = new Sprite(Screen.WhiteBox, new Vector2(1)) { Depth = -1000, Scale = new Vector2(640, 360), Color = Color.Transparent };
 			this.Add(gameOver = new Entity() { Position = Global.PixelsToMeters(0, -100) });
 
-			var gameOverSprite = content.Load<Texture2D>(@"Textures\Hud\gameover");
-			gameOver.Add(this.gameOverSwish = new Sprite(gameOverSprite, new Vector2(256, 90)) { SourceRectangle = new Rectangle(0, 0, 512, 180) });
-			gameOver.Add(this.gameOverText = new Sprite(gameOverSprite, new Vector2(256, 80)) { SourceRectangle = new Rectangle(0, 180, 512, 112) });
-			gameOver.Add(this.newHiscoreText = new Sprite(gameOverSprite, new Vector2(256, 0)) { Position = Global.PixelsToMeters(0, 320), IsVisible = ScoreManager.IsNewHighScore, SourceRectangle = new Rectangle(0, 448, 512, 64) });
+			var gameOverTexture = content.Load<Texture2D>(@"Textures\Hud\gameover");
+			gameOver.Add(this.gameOverSwish = new Sprite(gameOverTexture, new Vector2(256, 90)) { SourceRectangle = new Rectangle(0, 0, 512, 180) });
+			gameOver.Add(this.gameOverText = new Sprite(gameOverTexture, new Vector2(256, 80)) { SourceRectangle = new Rectangle(0, 180, 512, 112) });
+			gameOver.Add(this.newHiscoreText = new Sprite(gameOverTexture, new Vector2(256, 0)) { Position = Global.PixelsToMeters(0, 320), IsVisible = ScoreManager.IsNewHighScore, SourceRectangle = new Rectangle(0, 448, 512, 64) });
             gameOver.Add(new Interpolator(6, InterpolatorMode.PingPong, i => this.gameOverText.Y = (float)Math.Sin(i.Value * MathHelper.TwoPi) * 0.05f - 0.05f));
 
 			this.options = new Entity();
