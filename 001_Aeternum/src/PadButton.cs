@@ -60,7 +60,7 @@ namespace IxteTia.Aeternum
 		
 		static PadButton()
 		{
-			buttonIndex = new List<Microsoft.Xna.Framework.Input.Buttons>();
+			buttonIndex = new List<Buttons>();
 			buttonIndex.Add(Buttons.A);
 			buttonIndex.Add(Buttons.B);
 			buttonIndex.Add(Buttons.X);

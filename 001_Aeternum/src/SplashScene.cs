@@ -96,7 +96,7 @@ namespace IxteTia.Aeternum
             var blinkT = MathHelper.Clamp((1f - TransitionPosition - 0.5f) / 0.5f, 0f, 1f);
 
             pressStartText.Scale = Vector2.Lerp(new Vector2(0.6f, 1.5f), Vector2.One, Easing.Transform(Ease.BounceInOut, blinkT));
-            pressStartText.Color = Color.Lerp(Fonts.MenuColor, Fonts.MenuSelectedColor, (float)(Math.Sin(gameTime.TotalGameTime.TotalMilliseconds * 0.005)) * 1f) * (1f - t);
+            pressStartText.Color = Color.Lerp(Fonts.MenuColor, Fonts.MenuSelectedColor, (float)(Math.Sin(gameTime.TotalGameTime.TotalMilliseconds * 0.005))) * (1f - t);
             pressStartText.Position = new Vector2(0f, 2.5f + Easing.Transform(Ease.BounceOut, t) * 1.5f);
         }
     }
