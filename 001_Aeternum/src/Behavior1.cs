@@ -12,16 +12,16 @@ namespace IxteTia.Aeternum
         float charge;
         float rate;
         float speed;
-        float endAt;
+        float hold;
         BulletDefinition shot;
 
-        public Behavior1(Enemy enemy, float charge, float rate, float speed, float endAt, BulletDefinition shot)
+        public Behavior1(Enemy enemy, float charge, float rate, float speed, float hold, BulletDefinition shot)
             : base(enemy)
         {
             this.charge = charge;
             this.rate = rate;
             this.speed = speed;
-            this.endAt = endAt;
+            this.hold = hold;
             this.shot = shot;
         }
 
@@ -33,7 +33,7 @@ namespace IxteTia.Aeternum
             enemy.Path.Next(speed);
             yield return new WaitForPathNode(enemy);
 
-            yield return new WaitForSeconds(endAt);
+            yield return new WaitForSeconds(hold);
 
             while (!enemy.Path.IsComplete)
             {

@@ -11,17 +11,17 @@ namespace IxteTia.Aeternum
     {
         float warmup;
         float chargeup;
-        float repeat;
+        float hold;
         float period;
         BulletDefinition shot;
         float delay;
 
-        public Behavior4(Enemy enemy, float warmup, float chargeup, float repeat, float period, BulletDefinition shot, float delay = 0)
+        public Behavior4(Enemy enemy, float warmup, float chargeup, float hold, float period, BulletDefinition shot, float delay = 0)
             : base(enemy)
         {
             this.warmup = warmup;
             this.chargeup = chargeup;
-            this.repeat = repeat;
+            this.hold = hold;
             this.period = period;
             this.shot = shot;
             this.delay = delay;
@@ -38,7 +38,7 @@ namespace IxteTia.Aeternum
 
             while (!enemy.Path.IsComplete)
             {
-                yield return new WaitForSeconds(repeat);
+                yield return new WaitForSeconds(hold);
 
                 enemy.Path.Next(chargeup);
                 yield return new WaitForPathNode(enemy);

@@ -11,15 +11,15 @@ namespace IxteTia.Aeternum
     {
         float charge;
         float rate;
-        float speed;
+        float linger;
         BulletDefinition shot;
 
-        public Behavior5(Enemy enemy, float charge, float rate, float speed, BulletDefinition shot)
+        public Behavior5(Enemy enemy, float charge, float rate, float linger, BulletDefinition shot)
             : base(enemy)
         {
             this.charge = charge;
             this.rate = rate;
-            this.speed = speed;
+            this.linger = linger;
             this.shot = shot;
         }
 
@@ -33,7 +33,7 @@ namespace IxteTia.Aeternum
             {
                 enemy.Path.Next(rate);
                 yield return new WaitForPathNode(enemy);
-                yield return new WaitForSeconds(speed);
+                yield return new WaitForSeconds(linger);
             }
 
             enemy.Despawn();

@@ -249,7 +249,7 @@ namespace IxteTia.Aeternum
             Enemy orb1 = Session.AddEnemy<MillicentOrb>(orbInitialHealth, new WaypointPath(orbInitialEase, waypoint));
 
             orb1.RevengeBullet = orbRevenge;
-            Session.ScriptManager.Execute(new Behavior4(orb1, warmup: 2f, chargeup: 2f, repeat: 0.5f, period: 0.1f + (1f - Session.Rank) * 0.08f, shot: orbSpray));
+            Session.ScriptManager.Execute(new Behavior4(orb1, warmup: 2f, chargeup: 2f, hold: 0.5f, period: 0.1f + (1f - Session.Rank) * 0.08f, shot: orbSpray));
 
             yield return Wait[5.0f];
 
@@ -264,7 +264,7 @@ namespace IxteTia.Aeternum
                     new Vector2(14.0f, ((float)i / (catOffset.Length - 1)) * 6f - 3f)));
 
                 // Start the cat behavior.
-                Session.ScriptManager.Execute(new Behavior1(cat, charge: 1f + i % 2 / 2f, rate: 3f, speed: 3f, endAt: 6f, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior1(cat, charge: 1f + i % 2 / 2f, rate: 3f, speed: 3f, hold: 6f, shot: minionCat01));
             }
 
             yield return Wait[6.0f];
@@ -299,7 +299,7 @@ namespace IxteTia.Aeternum
             corgi.BulletDirectionPrevious = -(float)Math.PI / 12f;
 
             Session.ScriptManager.Execute(
-                new Behavior4(corgi, warmup: 1f, chargeup: 1.5f, repeat: 4f, period: 0.05f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
+                new Behavior4(corgi, warmup: 1f, chargeup: 1.5f, hold: 4f, period: 0.05f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
 
             yield return Wait[10.0f];
 
@@ -330,7 +330,7 @@ namespace IxteTia.Aeternum
 
                 orb.RevengeBullet = orbRevenge;
                 Session.ScriptManager.Execute(new Behavior4(
-                    orb, warmup: 2f, chargeup: 2f, repeat: 0f, period: 0.1f + (1f - Session.Rank) * 0.2f, shot: orbSpray));
+                    orb, warmup: 2f, chargeup: 2f, hold: 0f, period: 0.1f + (1f - Session.Rank) * 0.2f, shot: orbSpray));
             }
 
             yield return Wait[1.0f];
@@ -364,7 +364,7 @@ namespace IxteTia.Aeternum
             {
                 var cat1 = Session.AddEnemy<MajinNekoRed>(catHealth,
                     new WaypointPath(Ease.SineInOut, new Vector2(catTopOffset[i].X, -5f), catTopOffset[i], new Vector2(catTopOffset[i].X, +5f)));
-                Session.ScriptManager.Execute(new Behavior1(cat1, charge: 1f + i / 5f, rate: 1.5f, speed: 3f, endAt: 3f, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior1(cat1, charge: 1f + i / 5f, rate: 1.5f, speed: 3f, hold: 3f, shot: minionCat01));
             }
 
             Vector2[] catBottomOffset = new Vector2[] {
@@ -394,7 +394,7 @@ namespace IxteTia.Aeternum
             {
                 var cat2 = Session.AddEnemy<MajinNekoRed>(catHealth,
                     new WaypointPath(Ease.SineInOut, new Vector2(catBottomOffset[i].X, +5f), catBottomOffset[i], new Vector2(catBottomOffset[i].X, -5f)));
-                Session.ScriptManager.Execute(new Behavior1(cat2, charge: 1f + i / 5f, rate: 3f, speed: 3f, endAt: 3f, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior1(cat2, charge: 1f + i / 5f, rate: 3f, speed: 3f, hold: 3f, shot: minionCat01));
             }
 
             yield return Wait[10.0f];
@@ -438,7 +438,7 @@ namespace IxteTia.Aeternum
 
             corgi3.BulletDirectionPrevious = -(float)Math.PI / 12f;
             Session.ScriptManager.Execute(
-                new Behavior4(corgi3, warmup: 1f, chargeup: 1.5f, repeat: 4f, period: 0.05f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
+                new Behavior4(corgi3, warmup: 1f, chargeup: 1.5f, hold: 4f, period: 0.05f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
 
             yield return Wait[12f];
 
@@ -623,7 +623,7 @@ namespace IxteTia.Aeternum
                     new Vector2(11.0f, (tripleCatOffset[i]) * 3f),
                     new Vector2(14.0f, ((float)i / (tripleCatOffset.Length - 1)) * 6f - 3f)));
 
-                Session.ScriptManager.Execute(new Behavior1(cat, charge: i % 2 / 3f, rate: 3f, speed: 3f, endAt: 6f, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior1(cat, charge: i % 2 / 3f, rate: 3f, speed: 3f, hold: 6f, shot: minionCat01));
             }
 
             yield return Wait[8.0f];
@@ -672,7 +672,7 @@ namespace IxteTia.Aeternum
                 };
 
                 var cat = Session.AddEnemy<MajinNekoRed>(catInitialHealth, new WaypointPath(Ease.SineInOut, finalCatOffset));
-                Session.ScriptManager.Execute(new Behavior5(cat, charge: 1f + i / 3f, rate: 2f, speed: i / 15f * 4, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior5(cat, charge: 1f + i / 3f, rate: 2f, linger: i / 15f * 4, shot: minionCat01));
             }
 
             yield return Wait[4f];
@@ -691,7 +691,7 @@ namespace IxteTia.Aeternum
 
                 corgiPair.BulletDirectionPrevious = -(float)Math.PI / 12f;
                 Session.ScriptManager.Execute(
-                    new Behavior4(corgiPair, warmup: 1f, chargeup: 1.5f, repeat: 4f, period: 0.1f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
+                    new Behavior4(corgiPair, warmup: 1f, chargeup: 1.5f, hold: 4f, period: 0.1f + (1f - Session.Rank) * 0.1f, shot: corgiSpread));
             }
 
             yield return Wait[8f];
@@ -792,7 +792,7 @@ namespace IxteTia.Aeternum
                     chaseWaypoint2[i],
                     new Vector2(chaseWaypoint2[i].X, -initialLength)));
 
-                Session.ScriptManager.Execute(new Behavior1(cat, charge: 1f + i / 7f, rate: 2.5f, speed: 4.5f, endAt: 0.5f, shot: minionCat01));
+                Session.ScriptManager.Execute(new Behavior1(cat, charge: 1f + i / 7f, rate: 2.5f, speed: 4.5f, hold: 0.5f, shot: minionCat01));
             }
 
             yield return Wait[16f];
