@@ -222,7 +222,7 @@ namespace IxteTia.Aeternum
 			var pusher01b = new Vector2[pusher01.Length];
 			pusher01.CopyTo(pusher01b, 0);
 			for (var i = 0; i < pusher01b.Length; i++) pusher01b[i].X += 0.7f;
-			for (var i = 0; i < catHealth; i++)
+			for (var i = 0; i < 10; i++)
 			{
 				// Asymmetrical red cats
 				var cat01a = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.Linear, pusher01));
@@ -331,7 +331,7 @@ namespace IxteTia.Aeternum
 			var pusher02b = new Vector2[pusher02.Length];
 			pusher02.CopyTo(pusher02b, 0);
 			for (var i = 0; i < pusher02b.Length; i++) pusher02b[i].X += 0.7f;
-			for (var i = 0; i < catHealth; i++)
+			for (var i = 0; i < 10; i++)
 			{
 				var cat04a = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.Linear, pusher02));
 				Session.ScriptManager.Execute(new Behavior5(cat04a, 0.5f + i / 5f, 0.9f, 0f, minionCat01));
@@ -495,7 +495,7 @@ namespace IxteTia.Aeternum
 				pusher08b[i].X += 0.7f;
 				pusher08b[i].Y += 0.3f;
 			}
-			for (var i = 0; i < catHealth; i++)
+			for (var i = 0; i < 10; i++)
 			{
 				var cat08a = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.Linear, pusher08));
 				Session.ScriptManager.Execute(new Behavior5(cat08a, 0.5f + i / 3f, 1f, 0f, minionCat01));

@@ -331,7 +331,7 @@ namespace IxteTia.Aeternum {
 			p04a00.CopyTo(p04a01, 0);
 			for (int i = 0; i < p04a01.Length; ++i) p04a01[i].X += 0.7f;
 			
-			for (int i = 0; i < catHealth; ++i) {
+			for (int i = 0; i < 10; ++i) {
 				var p04a = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04a00));
 
 				Session.ScriptManager.Execute(new Behavior5(p04a, 0.5f + i / 3f, 0.9f, 0, minionCat07));
@@ -401,7 +401,7 @@ namespace IxteTia.Aeternum {
 			p04b00.CopyTo(p04b01, 0);
 			for (int i = 0; i < p04b01.Length; ++i) p04b01[i].X += 0.7f;
 			
-			for (int i = 0; i < catHealth; ++i) {
+			for (int i = 0; i < 10; ++i) {
 				var p04b = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04b00));
 
 				Session.ScriptManager.Execute(new Behavior5(p04b, 0.5f + i / 3f, 0.9f, 0, minionCat07));
@@ -739,7 +739,7 @@ namespace IxteTia.Aeternum {
 			
 			greytail.NoClip = false;
 			
-			List<Enemy> spheres = new List<Enemy>(catHealth);
+			List<Enemy> spheres = new List<Enemy>(10);
 
 			List<float> offsets = new List<float> {
 				-3,
