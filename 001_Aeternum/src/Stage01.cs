@@ -417,11 +417,10 @@ namespace IxteTia.Aeternum
 			// Final Phase
 			Session.EndBossPhase();
 			const int archP03 = 3100;
-			Vector2 archP03b;
 			Session.SetBossPhase(archP03, 30f);
 			// Reset for phase 3
 			archibald.NoClip = true;
-			archibald.Path = new WaypointPath(Ease.CubeOut, archibald.Position, archP03b = new Vector2(9f, 0f));
+			archibald.Path = new WaypointPath(Ease.CubeOut, archibald.Position, new Vector2(9f, 0f));
 			archibald.Path.Next(1f);
 			yield return new WaitForPath(archibald);
 			archibald.NoClip = false;
@@ -609,10 +608,9 @@ namespace IxteTia.Aeternum
 			
 			AudioManager.PlayCue("Stage01Boss");
 			
-			Vector2 candynceP01;
 			Session.SetBossPhase(candy01, 30f);
 			candynce.NoClip = true;
-			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, candynceP01 = new Vector2(9f, 0f));
+			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, new Vector2(9f, 0f));
 			candynce.Path.Next(2f);
 			yield return new WaitForPath(candynce);
 			candynce.NoClip = false;
@@ -627,10 +625,9 @@ namespace IxteTia.Aeternum
 			// Phase 2
 			Session.EndBossPhase(true);
 			background.Add(new Interpolator(2f, Ease.QuadIn, i => Session.Scene.BossBgComposite.Amount = i.Value));
-			Vector2 candynceP02;
 			Session.SetBossPhase(candy02, 60f, true);
 			candynce.NoClip = true;
-			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, candynceP02 = new Vector2(9f, 0f));
+			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, new Vector2(9f, 0f));
 			candynce.Path.Next(2f);
 			yield return new WaitForPath(candynce);
 			candynce.NoClip = false;
@@ -656,10 +653,9 @@ namespace IxteTia.Aeternum
 			Session.EndBossPhase(1);
 			Session.Scene.MainCamera.SetQuake(8f, 5f);
 			Session.Scene.BossBgComposite.Amount = 0f;
-			Vector2 candynceP03;
 			Session.SetBossPhase(candy01, 30f);
 			candynce.NoClip = true;
-			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, candynceP03 = new Vector2(9f, 0f));
+			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, new Vector2(9f, 0f));
 			candynce.Path.Next(2f);
 			yield return new WaitForPath(candynce);
 			candynce.NoClip = false;
@@ -679,10 +675,9 @@ namespace IxteTia.Aeternum
 			// Phase 4
 			Session.EndBossPhase();
 			background.Add(new Interpolator(2f, Ease.QuadIn, i => Session.Scene.BossBgComposite.Amount = i.Value));
-			Vector2 candynceP04;
 			Session.SetBossPhase(candy02, 60f, true);
 			candynce.NoClip = true;
-			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, candynceP04 = new Vector2(9f, 0f));
+			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, new Vector2(9f, 0f));
 			candynce.Path.Next(2f);
 			yield return new WaitForPath(candynce);
 			candynce.NoClip = false;
@@ -728,10 +723,9 @@ namespace IxteTia.Aeternum
 			// Phase 5 (final)
 			Session.EndBossPhase(1);
 			Session.Scene.MainCamera.SetQuake(8f, 5f);
-			Vector2 candynceP05;
 			Session.SetBossPhase(candy02, 60f, true);
 			candynce.NoClip = true;
-			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, candynceP05 = new Vector2(10f, 0f));
+			candynce.Path = new WaypointPath(Ease.CubeOut, candynce.Position, new Vector2(10f, 0f));
 			candynce.Path.Next(2f);
 			yield return new WaitForPath(candynce);
 			candynce.NoClip = false;

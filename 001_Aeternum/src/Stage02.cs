@@ -233,8 +233,6 @@ namespace IxteTia.Aeternum
             Vector2[] waypoint;
 
             // Spawn the orb.
-            const int orbInitialHealth = orbHealth;
-            const Ease orbInitialEase = Ease.SineInOut;
 
             waypoint = new Vector2[6];
 
@@ -246,7 +244,7 @@ namespace IxteTia.Aeternum
 
             waypoint[5] = new Vector2(10.5f, -1.0f);
 
-            Enemy orb1 = Session.AddEnemy<MillicentOrb>(orbInitialHealth, new WaypointPath(orbInitialEase, waypoint));
+            Enemy orb1 = Session.AddEnemy<MillicentOrb>(orbHealth, new WaypointPath(Ease.SineInOut, waypoint));
 
             orb1.RevengeBullet = orbRevenge;
             Session.ScriptManager.Execute(new Behavior4(orb1, warmup: 2f, chargeup: 2f, hold: 0.5f, period: 0.1f + (1f - Session.Rank) * 0.08f, shot: orbSpray));
@@ -276,10 +274,8 @@ namespace IxteTia.Aeternum
 
             for (int i = 0; i < waypoint.Length; i++)
             {
-                const int chaseHealth = orbHealth;
-
                 // Spawn chasing orbs.
-                Enemy orb2 = Session.AddEnemy<MillicentOrb>(chaseHealth,
+                Enemy orb2 = Session.AddEnemy<MillicentOrb>(orbHealth,
                     new ChasePath(waypoint[i], Session.Player, 0.5f));
 
                 orb2.RevengeBullet = orbRevenge;
@@ -317,7 +313,7 @@ namespace IxteTia.Aeternum
             {
                 yield return Wait[0.8f];
 
-                Enemy orb = Session.AddEnemy<MillicentOrb>(orbInitialHealth,
+                Enemy orb = Session.AddEnemy<MillicentOrb>(orbHealth,
                     new WaypointPath(
                         Ease.SineInOut,
                         orbPath[i] + new Vector2(+0.3f, +0.3f),
@@ -416,7 +412,7 @@ namespace IxteTia.Aeternum
             {
                 yield return Wait[0.8f];
 
-                var chaseOrb = Session.AddEnemy<MillicentOrb>(orbInitialHealth,
+                var chaseOrb = Session.AddEnemy<MillicentOrb>(orbHealth,
                     new ChasePath(orbChasePos[i], Session.Player, 0.5f));
 
                 chaseOrb.RevengeBullet = orbRevenge;
@@ -465,12 +461,11 @@ namespace IxteTia.Aeternum
 
             Session.EndBossPhase(false);
             Session.BeginBoss("Jeanette", dialogueJeanetteLose);
-            Vector2 jeanettePhase01Origin;
             Session.SetBossPhase(PHASE_HEALTH1, 30, false);
 
             // Movement
             jeanette.NoClip = true;
-            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, jeanettePhase01Origin = new Vector2(9, 0));
+            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, new Vector2(9, 0));
             jeanette.Path.Next(2);
             yield return new WaitForPath(jeanette);
             jeanette.NoClip = false;
@@ -493,10 +488,9 @@ namespace IxteTia.Aeternum
             Session.EndBossPhase(true);
             background.Add(new Interpolator(3f, i => Session.Scene.BossBgComposite.Amount = i.Value));
 
-            Vector2 jeanettePhase02Origin;
             Session.SetBossPhase(PHASE_HEALTH2, 60, true);
             jeanette.NoClip = true;
-            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, jeanettePhase02Origin = new Vector2(9, 0));
+            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, new Vector2(9, 0));
             jeanette.Path.Next(2);
             yield return new WaitForPath(jeanette);
             jeanette.NoClip = false;
@@ -542,10 +536,9 @@ namespace IxteTia.Aeternum
 
             // Phase 3
 
-            Vector2 jeanettePhase03Origin;
             Session.SetBossPhase(PHASE_HEALTH2, 60, true);
             jeanette.NoClip = true;
-            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, jeanettePhase03Origin = new Vector2(9, 0));
+            jeanette.Path = new WaypointPath(Ease.SineInOut, jeanette.Position, new Vector2(9, 0));
             jeanette.Path.Next(1);
             yield return new WaitForPath(jeanette);
 
@@ -612,13 +605,12 @@ namespace IxteTia.Aeternum
             // Next boss: Millicent
 
             // Spawn a slew of cats and orbs...
-            const int catInitialHealth = catHealth;
             float[] tripleCatOffset = new float[] { -1f, -0.75f, -0.5f, -0.25f, 0f, 0.25f, 0.5f, 0.75f, 1f };
 
             for (int i = 0; i < tripleCatOffset.Length; i++)
             {
                 // Spawn the cats.
-                var cat = Session.AddEnemy<MajinNekoRed>(catInitialHealth, new WaypointPath(Ease.SineInOut,
+                var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.SineInOut,
                     new Vector2(14.0f, ((float)i / (tripleCatOffset.Length - 1)) * 6f - 3f),
                     new Vector2(11.0f, (tripleCatOffset[i]) * 3f),
                     new Vector2(14.0f, ((float)i / (tripleCatOffset.Length - 1)) * 6f - 3f)));
@@ -644,10 +636,8 @@ namespace IxteTia.Aeternum
                     yield return Wait[1f];
                 }
 
-                const int chaseHealth = orbHealth;
-
                 // Spawn chasing orbs.
-                var orb2 = Session.AddEnemy<MillicentOrb>(chaseHealth,
+                var orb2 = Session.AddEnemy<MillicentOrb>(orbHealth,
                     new ChasePath(chaseWaypoint[i], Session.Player, 0.5f));
 
                 orb2.RevengeBullet = orbRevenge;
@@ -671,7 +661,7 @@ namespace IxteTia.Aeternum
                     new Vector2(9f, -5f),
                 };
 
-                var cat = Session.AddEnemy<MajinNekoRed>(catInitialHealth, new WaypointPath(Ease.SineInOut, finalCatOffset));
+                var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.SineInOut, finalCatOffset));
                 Session.ScriptManager.Execute(new Behavior5(cat, charge: 1f + i / 3f, rate: 2f, linger: i / 15f * 4, shot: minionCat01));
             }
 
@@ -682,9 +672,7 @@ namespace IxteTia.Aeternum
 
             for (int i = 0; i < finalCorgiOffset.Length; i++)
             {
-                const int corgiInitialHealth = corgiHealth;
-
-                var corgiPair = Session.AddEnemy<TechnoCorgi>(corgiInitialHealth, new WaypointPath(Ease.SineInOut,
+                var corgiPair = Session.AddEnemy<TechnoCorgi>(corgiHealth, new WaypointPath(Ease.SineInOut,
                     new Vector2(15f, 0f),
                     new Vector2(9.5f, finalCorgiOffset[i]),
                     new Vector2(15f, 0f)));
@@ -718,9 +706,7 @@ namespace IxteTia.Aeternum
                     yield return Wait[1f];
                 }
 
-                const int orbInitialHealth2 = orbHealth;
-
-                var chaseOrb = Session.AddEnemy<MillicentOrb>(orbInitialHealth2,
+                var chaseOrb = Session.AddEnemy<MillicentOrb>(orbHealth,
                     new ChasePath(chaseWaypointPair[i], Session.Player, 0.5f));
 
                 chaseOrb.RevengeBullet = orbRevenge;
@@ -783,11 +769,9 @@ namespace IxteTia.Aeternum
 
             for (int i = 0; i < chaseWaypoint2.Length; i++)
             {
-                const int catInitialHealth2 = catHealth;
-
                 float initialLength = i % 2 == 0 ? -5f : +5f;
 
-                var cat = Session.AddEnemy<MajinNekoRed>(catInitialHealth2, new WaypointPath(Ease.SineInOut,
+                var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.SineInOut,
                     new Vector2(chaseWaypoint2[i].X, initialLength),
                     chaseWaypoint2[i],
                     new Vector2(chaseWaypoint2[i].X, -initialLength)));
@@ -824,12 +808,11 @@ namespace IxteTia.Aeternum
 
             AudioManager.PlayCue("Stage02Boss");
 
-            Vector2 millicentPhase01Origin;
             Session.SetBossPhase(millicentPhase1, 30, false);
 
             // Movement
             millicent.NoClip = true;
-            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, millicentPhase01Origin = new Vector2(9, 0));
+            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, new Vector2(9, 0));
             millicent.Path.Next(2);
             yield return new WaitForPath(millicent);
             millicent.NoClip = false;
@@ -856,10 +839,9 @@ namespace IxteTia.Aeternum
             Session.EndBossPhase(true);
             background.Add(new Interpolator(2f, Ease.CubicInOut, i => Session.Scene.BossBgComposite.Amount = i.Value));
 
-            Vector2 millicentPhase02Origin;
             Session.SetBossPhase(millicentPhase2, 45, true);
             millicent.NoClip = true;
-            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, millicentPhase02Origin = new Vector2(9, 0));
+            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, new Vector2(9, 0));
             millicent.Path.Next(2);
             yield return new WaitForPath(millicent);
             millicent.NoClip = false;
@@ -909,10 +891,9 @@ namespace IxteTia.Aeternum
             Session.Scene.MainCamera.SetQuake(8f, 6f);
             Session.Scene.BossBgComposite.Amount = 0;
 
-            Vector2 millicentPhase03Origin;
             Session.SetBossPhase(millicentPhase1, 30, false);
             millicent.NoClip = true;
-            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, millicentPhase03Origin = new Vector2(9, 0));
+            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, new Vector2(9, 0));
             millicent.Path.Next(2);
             yield return new WaitForPath(millicent);
             millicent.NoClip = false;
@@ -957,10 +938,9 @@ namespace IxteTia.Aeternum
             Session.EndBossPhase(true);
             background.Add(new Interpolator(2f, Ease.CubicInOut, i => Session.Scene.BossBgComposite.Amount = i.Value));
 
-            Vector2 millicentPhase04Origin;
             Session.SetBossPhase(millicentPhase2, 60, true);
             millicent.NoClip = true;
-            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, millicentPhase04Origin = new Vector2(9, 0));
+            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, new Vector2(9, 0));
             millicent.Path.Next(2);
             yield return new WaitForPath(millicent);
             millicent.NoClip = false;
@@ -1034,12 +1014,11 @@ namespace IxteTia.Aeternum
             millicent.Quake();
             Session.Scene.MainCamera.SetQuake(8f, 6f);
 
-            Vector2 millicentPhase05Origin;
             Session.SetBossPhase(millicentPhase2, 60, true);
 
             // Movement
             millicent.NoClip = true;
-            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, millicentPhase05Origin = new Vector2(9, 0));
+            millicent.Path = new WaypointPath(Ease.SineInOut, millicent.Position, new Vector2(9, 0));
             millicent.Path.Next(2);
             yield return new WaitForPath(millicent);
             millicent.NoClip = false;
