@@ -318,7 +318,7 @@ namespace IxteTia.Aeternum {
 			
 			// Nyanvaders
 			
-			Vector2[] p04a00 = {
+			Vector2[] pathA = {
 				new Vector2(12, -5),
 				new Vector2(10, -3),
 				new Vector2(12, -1),
@@ -326,22 +326,22 @@ namespace IxteTia.Aeternum {
 				new Vector2(12, 3),
 				new Vector2(10, 5)
 			};
-			Vector2[] p04a01 = new Vector2[p04a00.Length];
+			Vector2[] pathAShifted = new Vector2[pathA.Length];
 
-			p04a00.CopyTo(p04a01, 0);
-			for (int i = 0; i < p04a01.Length; ++i) p04a01[i].X += 0.7f;
+			pathA.CopyTo(pathAShifted, 0);
+			for (int i = 0; i < pathAShifted.Length; ++i) pathAShifted[i].X += 0.7f;
 			
 			for (int i = 0; i < 10; ++i) {
-				var p04a = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04a00));
+				var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, pathA));
 
-				Session.ScriptManager.Execute(new Behavior5(p04a, 0.5f + i / 3f, 0.9f, 0, minionCat07));
+				Session.ScriptManager.Execute(new Behavior5(cat, 0.5f + i / 3f, 0.9f, 0, minionCat07));
 
-				var p04a02 = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04a01));
+				var cat2 = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, pathAShifted));
 
-				Session.ScriptManager.Execute(new Behavior5(p04a02, 0.5f + i / 3f, 0.9f, 0, minionCat07));
+				Session.ScriptManager.Execute(new Behavior5(cat2, 0.5f + i / 3f, 0.9f, 0, minionCat07));
 			}
 			
-			var p04a03 = Session.AddEnemy<MajinNekoWhite>(largeCatHealth, new WaypointPath(Ease.ExpoOut, new[] {
+			var whiteCatA = Session.AddEnemy<MajinNekoWhite>(largeCatHealth, new WaypointPath(Ease.ExpoOut, new[] {
 				new Vector2(-1, 3),
 				new Vector2(1, 3),
 				new Vector2(10, 2),
@@ -349,7 +349,7 @@ namespace IxteTia.Aeternum {
 				new Vector2(8, -4)
 			}));
 
-			Session.ScriptManager.Execute(new Behavior4(p04a03, 2, 2.3f, 0.2f, 0.03f + (1 - Session.Rank) * 0.07f, minionCat08));
+			Session.ScriptManager.Execute(new Behavior4(whiteCatA, 2, 2.3f, 0.2f, 0.03f + (1 - Session.Rank) * 0.07f, minionCat08));
 			
 			yield return Wait[3];
 			
@@ -375,20 +375,20 @@ namespace IxteTia.Aeternum {
 			}; 
 
 			foreach (var node in positions) {
-				var p04a04 = Session.AddEnemy<MajinNekoBlue>(blueCatHealth, new WaypointPath(Ease.CubicInOut, new[] {
+				var blueCat = Session.AddEnemy<MajinNekoBlue>(blueCatHealth, new WaypointPath(Ease.CubicInOut, new[] {
 					new Vector2(14, node.Y * 1.5f),
 					node,
 					new Vector2(14, node.Y)
 				}));
 				       
-				Session.ScriptManager.Execute(new Behavior5(p04a04, positions.IndexOf(node) * 0.2f, 1.5f, 0, minionCat09));
+				Session.ScriptManager.Execute(new Behavior5(blueCat, positions.IndexOf(node) * 0.2f, 1.5f, 0, minionCat09));
 			}      
 
 			yield return Wait[6];
 			
 			// Nyanvaders II
 
-			Vector2[] p04b00 = {
+			Vector2[] pathB = {
 				new Vector2(12, 5),
 				new Vector2(10, 3),
 				new Vector2(12, 1),
@@ -396,22 +396,22 @@ namespace IxteTia.Aeternum {
 				new Vector2(12, -3),
 				new Vector2(10, -5)
 			};
-			Vector2[] p04b01 = new Vector2[p04b00.Length];
+			Vector2[] pathBShifted = new Vector2[pathB.Length];
 
-			p04b00.CopyTo(p04b01, 0);
-			for (int i = 0; i < p04b01.Length; ++i) p04b01[i].X += 0.7f;
+			pathB.CopyTo(pathBShifted, 0);
+			for (int i = 0; i < pathBShifted.Length; ++i) pathBShifted[i].X += 0.7f;
 			
 			for (int i = 0; i < 10; ++i) {
-				var p04b = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04b00));
+				var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, pathB));
 
-				Session.ScriptManager.Execute(new Behavior5(p04b, 0.5f + i / 3f, 0.9f, 0, minionCat07));
+				Session.ScriptManager.Execute(new Behavior5(cat, 0.5f + i / 3f, 0.9f, 0, minionCat07));
 
-				var p04b02 = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, p04b01));
+				var cat2 = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.ExpoOut, pathBShifted));
 
-				Session.ScriptManager.Execute(new Behavior5(p04b02, 0.5f + i / 3f, 0.9f, 0, minionCat07));
+				Session.ScriptManager.Execute(new Behavior5(cat2, 0.5f + i / 3f, 0.9f, 0, minionCat07));
 			}
 			
-			var p04b03 = Session.AddEnemy<MajinNekoWhite>(largeCatHealth, new WaypointPath(Ease.ExpoOut, new[] {
+			var whiteCatB = Session.AddEnemy<MajinNekoWhite>(largeCatHealth, new WaypointPath(Ease.ExpoOut, new[] {
 				new Vector2(-1, -3),
 				new Vector2(1, -3),
 				new Vector2(10, -2),
@@ -419,7 +419,7 @@ namespace IxteTia.Aeternum {
 				new Vector2(8, 4)
 			}));
 
-			Session.ScriptManager.Execute(new Behavior4(p04b03, 2, 2.3f, 0.2f, 0.03f + (1 - Session.Rank) * 0.07f, minionCat08));
+			Session.ScriptManager.Execute(new Behavior4(whiteCatB, 2, 2.3f, 0.2f, 0.03f + (1 - Session.Rank) * 0.07f, minionCat08));
 			
 			yield return Wait[3];
 
@@ -751,25 +751,25 @@ namespace IxteTia.Aeternum {
 			};
 			
 			for (int i = 0; i < offsets.Count; ++i) {
-				Enemy p06c0 = Session.AddEnemy(1, new Vector2(12.9f, offsets[i]));
+				Enemy sphere = Session.AddEnemy(1, new Vector2(12.9f, offsets[i]));
 
-				p06c0.NoClip = true;
-				p06c0.BulletPositionStored = p06c0.BulletPosition;
-				p06c0.BulletDirection = p06c0.BulletDirectionPrevious = MathHelper.Pi;
+				sphere.NoClip = true;
+				sphere.BulletPositionStored = sphere.BulletPosition;
+				sphere.BulletDirection = sphere.BulletDirectionPrevious = MathHelper.Pi;
 
 				if (i == 0 || i == offsets.Count - 1) {
-					p06c0.SetAutoFire(0.3f + (1 - Session.Rank) * 0.3f, greytailPhase07a, true);
+					sphere.SetAutoFire(0.3f + (1 - Session.Rank) * 0.3f, greytailPhase07a, true);
 				} else {
-					p06c0.SetAutoFire(0.3f + (1 - Session.Rank) * 0.3f, greytailPhase07b, true);
+					sphere.SetAutoFire(0.3f + (1 - Session.Rank) * 0.3f, greytailPhase07b, true);
 				}
 				
-				p06c0.Add(new Interpolator(5, InterpolatorMode.BackAndForth, 
+				sphere.Add(new Interpolator(5, InterpolatorMode.BackAndForth, 
 					delegate (Interpolator k) {
 						((Enemy)k.Tag).Position = new Vector2(12.9f, ((Enemy)k.Tag).BulletPositionStored.Y + (float)Math.Sin(k.Value * MathHelper.Pi * 2) * 0.75f);
 					}
-				) { Tag = p06c0 });
+				) { Tag = sphere });
 
-				spheres.Add(p06c0);
+				spheres.Add(sphere);
 			}
 			
 			while (true) {
@@ -996,16 +996,16 @@ namespace IxteTia.Aeternum {
 			greytail.SetAutoFire(0.1f + (1 - Session.Rank) * 0.2f, greytailPhase12a, true);
 			greytail.Path = new FollowPathVertical(greytail.Position, Session.Player, 10, Ease.CubicInOut);
 			
-			Enemy p07b01 = Session.AddEnemy(1, new Vector2(12.9f, -3));
+			Enemy sphere1 = Session.AddEnemy(1, new Vector2(12.9f, -3));
 
-			p07b01.NoClip = true;
-			p07b01.SetAutoFire(0.15f, greytailPhase12b, true);
+			sphere1.NoClip = true;
+			sphere1.SetAutoFire(0.15f, greytailPhase12b, true);
 
-			Enemy p07b02 = Session.AddEnemy(1, new Vector2(12.9f, 3));
+			Enemy sphere2 = Session.AddEnemy(1, new Vector2(12.9f, 3));
 
-			p07b02.NoClip = true;
-			p07b02.SetAutoFire(0.15f, greytailPhase12c, true); 
-			p07b02.BulletDirectionPrevious = MathHelper.Pi;
+			sphere2.NoClip = true;
+			sphere2.SetAutoFire(0.15f, greytailPhase12c, true); 
+			sphere2.BulletDirectionPrevious = MathHelper.Pi;
 
 			while (true) {
 				greytail.Path.Next(1);
@@ -1017,8 +1017,8 @@ namespace IxteTia.Aeternum {
 
 			// Final Phase Results
 
-			p07b01.RemoveSelf();
-			p07b02.RemoveSelf();
+			sphere1.RemoveSelf();
+			sphere2.RemoveSelf();
 
 			Session.EndBossPhase(5, true);
 
