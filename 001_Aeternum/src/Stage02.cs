@@ -769,12 +769,12 @@ namespace IxteTia.Aeternum
 
             for (int i = 0; i < chaseWaypoint2.Length; i++)
             {
-                float initialLength = i % 2 == 0 ? -5f : +5f;
+                float startY = i % 2 == 0 ? -5f : +5f;
 
                 var cat = Session.AddEnemy<MajinNekoRed>(catHealth, new WaypointPath(Ease.SineInOut,
-                    new Vector2(chaseWaypoint2[i].X, initialLength),
+                    new Vector2(chaseWaypoint2[i].X, startY),
                     chaseWaypoint2[i],
-                    new Vector2(chaseWaypoint2[i].X, -initialLength)));
+                    new Vector2(chaseWaypoint2[i].X, -startY)));
 
                 Session.ScriptManager.Execute(new Behavior1(cat, charge: 1f + i / 7f, rate: 2.5f, speed: 4.5f, hold: 0.5f, shot: minionCat01));
             }

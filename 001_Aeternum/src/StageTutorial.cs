@@ -17,16 +17,16 @@ namespace IxteTia.Aeternum
 	//Wait for Power going up
 	class WaitForPowerGain : IInstruction
 	{
-		private int oldPower;
+		private int targetPower;
 
 		public bool IsComplete
 		{
-			get { return Session.Player.Power > oldPower; }
+			get { return Session.Player.Power > targetPower; }
 		}
 
 		public WaitForPowerGain()
 		{
-			oldPower = Session.Player.Power + 20;
+			targetPower = Session.Player.Power + 20;
 		}
 
 		public void Update(float dt)
