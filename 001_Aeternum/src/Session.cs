@@ -429,7 +429,7 @@ namespace IxteTia.Aeternum {
 			Session.Scene.MainLayer.Add( enemyOnHit );
 			Session.Scene.MainLayer.Add( enemyOnDeath );
 
-			stage = (Stage) Activator.CreateInstance<T>();
+			stage = Activator.CreateInstance<T>();
 			if ( stage.ShowPlayer ) {
 				scene.Add( player );
 			}
@@ -583,8 +583,8 @@ namespace IxteTia.Aeternum {
 			player.X = MathHelper.Clamp( player.X, player.Radius * 2.0f, 12.8f - player.Radius * 2.0f );
 			player.Y = MathHelper.Clamp( player.Y, -3.6f + player.Radius * 2.0f, 3.6f - player.Radius * 2.0f );
 
-			if ( player.BulletPositionOld.X <= 9.0f && player.X > 9.0f ) {
-				HudLayer.SetFlash( Color.Plum * Session.DeathBombTimespan, 1.0f );
+			if ( player.BulletPositionOld.X <= PointOfCollection && player.X > PointOfCollection ) {
+				HudLayer.SetFlash( Color.Plum * 0.75f, 1.0f );
 			}
 
 			if ( Session.Mode != GameMode.Pacifist ) {
@@ -774,7 +774,7 @@ namespace IxteTia.Aeternum {
 		}
 
 		public static T AddEnemy<T>( int health, Vector2 position ) where T : Enemy, new() {
-			T enemy = (T) Activator.CreateInstance<T>();
+			T enemy = Activator.CreateInstance<T>();
 			enemy.Position = position;
 			instance.scene.Add<T>( enemy );
 			instance.enemies.Add( enemy );
@@ -784,7 +784,7 @@ namespace IxteTia.Aeternum {
 		}
 
 		public static T AddEnemy<T>( int health, Path path ) where T : Enemy, new() {
-			T enemy = (T) Activator.CreateInstance<T>();
+			T enemy = Activator.CreateInstance<T>();
 			instance.scene.Add<T>( enemy );
 			instance.enemies.Add( enemy );
 			enemy.Path = path;
@@ -856,7 +856,7 @@ namespace IxteTia.Aeternum {
 			if ( instance.isBonusFailed || instance.currentBoss.State == CharacterState.TimedOut ) {
 				HudLayer.SetBonus( "Bonus Failed" );
 			} else {
-				uint bonus = (uint) ( 1000000.0f * ( (float) stage + Session.Rank * 3.0f ) * MathHelper.Clamp( ( instance.bossTimer / ( instance.bossTimespan - 5.0f ) ), 0.0f, 1.0f ) );
+				uint bonus = (uint) ( 1000000.0f * ( stage + Session.Rank * 3.0f ) * MathHelper.Clamp( ( instance.bossTimer / ( instance.bossTimespan - 5.0f ) ), 0.0f, 1.0f ) );
 				ScoreManager.BonusAcquired( bonus );
 				HudLayer.SetBonus( string.Format( CultureInfo.InvariantCulture, "Spell Bonus +{0:###,###,##0}", bonus ) );
 			}
