@@ -31,14 +31,14 @@ namespace IxteTia.Aeternum
         float hudTimer = 1;
         float hudDir = -1;
         float powerTimer = 0;
-        float extendLabelTimer = 0;
+        float livesTimer = 0;
         Text powerText, livesText, grazeText, hiScoreText, scoreText;
 
         Entity stageIdentity;
         Sprite stageIdentityBg;
         Entity stageTitle;
         Sprite stageTitleDescription, stageTitleName, stageTitleNumber;
-        float stageTimer = 7;
+        float stageTimer = stageTimespan;
 
         Entity extend;
         Sprite extendLabel;
@@ -65,7 +65,7 @@ namespace IxteTia.Aeternum
         }
         HudLayer() : base("Hud", 20)
         {
-            var spr = AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\titles");
+            var titles = AeternumGame.GlobalContent.Load<Texture2D>("Textures\\Hud\\titles");
 
             hudBackground = new Entity
             {
@@ -86,7 +86,7 @@ namespace IxteTia.Aeternum
                     Sides = BorderedSpriteSides.Top | BorderedSpriteSides.Right | BorderedSpriteSides.Bottom,
                     SpriteBorderWidth = Global.PixelsToMeters(32)
                 }),
-                (powerLabel = new Sprite(spr)
+                (powerLabel = new Sprite(titles)
                 {
                     Position = Global.PixelsToMeters(-570, 2),
                     SourceRectangle = new Rectangle(0, 0, 128, 32)
@@ -98,7 +98,7 @@ namespace IxteTia.Aeternum
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-410, 27),
                 }),
-                (livesLabel = new Sprite(spr)
+                (livesLabel = new Sprite(titles)
                 {
                     Position = Global.PixelsToMeters(-380, 2),
                     SourceRectangle = new Rectangle(0, 32, 128, 32)
@@ -110,7 +110,7 @@ namespace IxteTia.Aeternum
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-260, 27),
                 }),
-                (grazeLabel = new Sprite(spr)
+                (grazeLabel = new Sprite(titles)
                 {
                     Position = Global.PixelsToMeters(-210, 2),
                     SourceRectangle = new Rectangle(256, 0, 128, 32)
@@ -122,7 +122,7 @@ namespace IxteTia.Aeternum
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(-20, 27),
                 }),
-                (hiScoreLabel = new Sprite(spr)
+                (hiScoreLabel = new Sprite(titles)
                 {
                     Position = Global.PixelsToMeters(10, 2),
                     SourceRectangle = new Rectangle(128, 0, 128, 32)
@@ -134,7 +134,7 @@ namespace IxteTia.Aeternum
                     Scale = new Vector2(0.6f),
                     Position = Global.PixelsToMeters(305, 27),
                 }),
-                (scoreLabel = new Sprite(spr)
+                (scoreLabel = new Sprite(titles)
                 {
                     Position = Global.PixelsToMeters(325, 2),
                     SourceRectangle = new Rectangle(128, 32, 128, 32)
@@ -208,7 +208,7 @@ namespace IxteTia.Aeternum
                     Scale = new Vector2(640, 32),
                     Color = Color.Transparent
                 }),
-                (stageTitleDescription = new Sprite(spr)
+                (stageTitleDescription = new Sprite(titles)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(213, 252),
@@ -219,13 +219,13 @@ namespace IxteTia.Aeternum
 
             stageTitle = new Entity(Global.PixelsToMeters(213, 240))
             {
-                (stageTitleName = new Sprite(spr)
+                (stageTitleName = new Sprite(titles)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(0, -34),
                     SourceRectangle = new Rectangle(0, 64, 120, 60)
                 }),
-                (stageTitleNumber = new Sprite(spr)
+                (stageTitleNumber = new Sprite(titles)
                 {
                     IsVisible = false,
                     Position = Global.PixelsToMeters(130, -34),
@@ -238,7 +238,7 @@ namespace IxteTia.Aeternum
 
             extend = new Entity
             {
-                (extendLabel = new Sprite(spr, new Vector2(64, 37 / 2))
+                (extendLabel = new Sprite(titles, new Vector2(64, 37 / 2))
                 {
                     IsVisible = false,
                     Color = Color.Transparent,
@@ -370,7 +370,7 @@ namespace IxteTia.Aeternum
             if (Session.IsBossBattle)
             {
                 bossTime += Scene.Elapsed;
-                if (bossTime > 4) bossTime = 4;
+                if (bossTime > BossTimespan) bossTime = BossTimespan;
 
                 float diff = bossHealthNorm - Session.CurrentBoss.HealthAmount;
                 float springForce = -200 * diff - 50 * bossHealthVelocity;
@@ -483,17 +483,17 @@ namespace IxteTia.Aeternum
                 }
             }
 
-            if (extendLabelTimer > 0)
+            if (livesTimer > 0)
             {
-                extendLabelTimer -= Scene.Elapsed * 2;
-                if (extendLabelTimer < 0)
+                livesTimer -= Scene.Elapsed * 2;
+                if (livesTimer < 0)
                 {
-                    extendLabelTimer = 0;
+                    livesTimer = 0;
                     livesText.Color = Color.White;
                 }
                 else
                 {
-                    livesText.Color = Color.Lerp(Color.White, Color.Plum, Easing.Transform(Ease.CircEaseIn, extendLabelTimer));
+                    livesText.Color = Color.Lerp(Color.White, Color.Plum, Easing.Transform(Ease.CircEaseIn, livesTimer));
                 }
             }
         }
@@ -622,7 +622,7 @@ namespace IxteTia.Aeternum
         }
         public static void SetLives(int lives)
         {
-            instance.extendLabelTimer = 1;
+            instance.livesTimer = 1;
             instance.livesText.SetText(lives);
         }
         public static void SetScore(long score)
