@@ -82,7 +82,7 @@ namespace IxteTia.Aeternum
                         Texture = star,
                         Speed = new Range(1.8f, 2.1f),
                         Scale = new Range(.2f, .25f),
-                        Rotation = new Range(0, (float)Math.PI),
+                        Rotation = new Range(0, MathHelper.Pi),
                         Modifiers = new ModifierCollection()
                         {
                             new ColorInterpolator(Vector3.One, new Vector3(0.75f, 0.75f, 1f)),
@@ -130,8 +130,8 @@ namespace IxteTia.Aeternum
                             new AlphaInterpolator(1f, 0f, Ease.CubicOut),
                             new LinearGravityModifier(0, 6),
                         },
-                        Direction = new Expression((float)-Math.PI / 2),
-                        Spread = new Expression((float)Math.PI / 3),
+                        Direction = new Expression(-MathHelper.PiOver2),
+                        Spread = new Expression(MathHelper.Pi / 3),
                     }
                 }
             };
@@ -595,7 +595,7 @@ namespace IxteTia.Aeternum
 
             if (State == CharacterState.Spawning)
             {
-                if (spawnTime > 0.5f)
+                if (spawnTime > SpawnDuration)
                 {
                     sprite.X = 0;
                     sprite.Scale = Vector2.One;
@@ -603,7 +603,7 @@ namespace IxteTia.Aeternum
                 }
                 else
                 {
-                    float p = spawnTime / 0.5f;
+                    float p = spawnTime / SpawnDuration;
                     sprite.X = -2 + Easing.Transform(Ease.SineInOut, p) * 2;
                     sprite.Y = 0.5f - Easing.Transform(Ease.BackOut, p) * 0.5f;
                     sprite.Scale = new Vector2(0.5f + Easing.Transform(Ease.SineOut, p) * 0.5f);
@@ -615,9 +615,9 @@ namespace IxteTia.Aeternum
                 hitViewTime = 0;
             else
                 hitViewTime = MathHelper.Clamp(
-                    hitViewTime + (IsFocused ? Scene.Elapsed : -Scene.Elapsed), 0, 0.5f);
+                    hitViewTime + (IsFocused ? Scene.Elapsed : -Scene.Elapsed), 0, HitViewDuration);
 
-            hitview.Color = Color.White * (hitViewTime / (0.5f));
+            hitview.Color = Color.White * (hitViewTime / HitViewDuration);
             grazeView.Color = Color.White * (ShowGrazeRadius ? 0.6f : 0f);
         }
     }
