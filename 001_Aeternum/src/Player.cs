@@ -238,10 +238,10 @@ namespace IxteTia.Aeternum
                 return Collision.None;
             }
 
-            float distance = Geometry.DistanceSquaredOfPointToSegment(Position, bullet.BulletPosition, bullet.BulletPositionOld);
-            float distanceSum = (Radius + bullet.Definition.Radius) * (Radius + bullet.Definition.Radius);
+            float distanceSquared = Geometry.DistanceSquaredOfPointToSegment(Position, bullet.BulletPosition, bullet.BulletPositionOld);
+            float distanceSumSquared = (Radius + bullet.Definition.Radius) * (Radius + bullet.Definition.Radius);
 
-            if (distance < distanceSum)
+            if (distanceSquared < distanceSumSquared)
             {
                 // Hit!
                 OnDeath();
@@ -249,7 +249,7 @@ namespace IxteTia.Aeternum
             }
             else
             {
-                if (!bullet.IsGrazed && distance < grazeRadiusSquared)
+                if (!bullet.IsGrazed && distanceSquared < grazeRadiusSquared)
                 {
                     OnGraze();
                     return Collision.Graze;
