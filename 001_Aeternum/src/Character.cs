@@ -118,15 +118,15 @@ namespace IxteTia.Aeternum {
 			// Handle auto fire (if necessary)
 			if (this.State == CharacterState.Active && autoFireEnabled && autoFireBullet != null && !(autoFireSuppressible && !Session.Player.IsActive)) {
 				float scaledTimer = (autoFireTimer + Scene.Elapsed);
-				float count = -autoFireTimer;
+				float shotTime = -autoFireTimer;
 
 				while (scaledTimer > autoFireRate) {
-					count = (count + autoFireRate);
+					shotTime = (shotTime + autoFireRate);
 					scaledTimer -= autoFireRate;
 
-					float facing = count / Scene.Elapsed;
+					float mu = shotTime / Scene.Elapsed;
 
-					BulletManager.Fire(autoFireBullet, this, facing);
+					BulletManager.Fire(autoFireBullet, this, mu);
 				}
 
 				autoFireTimer = scaledTimer;

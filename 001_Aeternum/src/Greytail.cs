@@ -63,15 +63,15 @@ namespace IxteTia.Aeternum
 			if (this.isGunAutoFireEnabled && this.gunBullet != null)
 			{
 				float timer = this.gunFireTimer + this.Scene.Elapsed;
-				float amnt = -this.gunFireTimer;
+				float shotTime = -this.gunFireTimer;
 				while (timer > this.gunFireRate)
 				{
-					amnt += this.gunFireRate;
+					shotTime += this.gunFireRate;
 					timer -= this.gunFireRate;
-					float speed = amnt / this.Scene.Elapsed;
+					float mu = shotTime / this.Scene.Elapsed;
 					this.Sprite.Play("Fire");
 					this.Sprite.Reset();
-					BulletManager.Fire(this.gunBullet, this.gun, speed);
+					BulletManager.Fire(this.gunBullet, this.gun, mu);
 				}
 				this.gunFireTimer = timer;
 			}
