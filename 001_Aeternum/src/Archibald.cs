@@ -49,7 +49,7 @@ namespace IxteTia.Aeternum
                 },
             };
 
-            Add((ParticleEffect) bubbles);
+            Add(bubbles);
 
             Add(arms = content.Load<AnimatedSprite>("Sprites\\ArchibaldArms").Clone(null) as AnimatedSprite);
             arms.SamplerState = Microsoft.Xna.Framework.Graphics.SamplerState.PointClamp;

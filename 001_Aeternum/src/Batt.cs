@@ -36,7 +36,7 @@ namespace IxteTia.Aeternum
         public override void OnSpawning()
         {
             Color = Color.White * SpawnAmount;
-            Rotation = Easing.Transform(Ease.CubeInOut, SpawnAmount) * MathHelper.Pi * 2;
+            Rotation = Easing.Transform(Ease.CubeInOut, SpawnAmount) * MathHelper.TwoPi;
             ScaleX = MathHelper.Lerp(0.8f, 2, Easing.Step(Easing.Transform(Ease.CubeInOut, SpawnAmount), 0, 2, 0.7f));
             ScaleY = MathHelper.Lerp(6, 2, Easing.Step(Easing.Transform(Ease.CubeInOut, SpawnAmount), 1, 2, 0.7f));
         }

@@ -126,7 +126,7 @@ namespace IxteTia.Aeternum {
 		}
 
 		public virtual void OnDying() {
-			Rotation = -Easing.Transform(Ease.CircularEaseInOut, spawnTimer / DeathDuration) * (float)Math.PI;
+			Rotation = -Easing.Transform(Ease.CircularEaseInOut, spawnTimer / DeathDuration) * MathHelper.Pi;
 			Color = Color.Lerp(new Color(1f, 0f, 0f, 0f), Color.White, spawnTimer / this.DeathDuration);
 		}
 

@@ -54,14 +54,14 @@ namespace IxteTia.Aeternum
             orbchain = new List<OrbLink>(orbCount);
             for (int i = 0; i < orbCount; i++)
             {
-                Vector2 position = Vector2.Lerp(new Vector2(14.2f, 0.2f), anchor, (float)i / (float)(orbCount - 1));
+                Vector2 position = Vector2.Lerp(new Vector2(14.2f, 0.2f), anchor, (float)i / (orbCount - 1));
 
                 OrbLink chain = new OrbLink()
                 {
                     Depth = -10 - i,
                     Position = position,
                     Previous = position,
-                    Color = Color.Lerp(Color.White, Color.DarkSlateBlue, (float)i / (float)(orbCount - 1))
+                    Color = Color.Lerp(Color.White, Color.DarkSlateBlue, (float)i / (orbCount - 1))
                 };
 
                 orbchain.Add(chain);
