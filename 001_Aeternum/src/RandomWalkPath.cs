@@ -55,10 +55,10 @@ namespace IxteTia.Aeternum
         {
             start = end;
             
-            Vector2 direction2 = RandomUtil.NextUnitVector2();
-            Vector2 distance2 = direction2 * distance;
+            Vector2 direction = RandomUtil.NextUnitVector2();
+            Vector2 step = direction * distance;
 
-            end = end + distance2;
+            end = end + step;
 
             if (end.X < boundUpperLeft.X)
                 end.X = boundUpperLeft.X;

@@ -29,16 +29,16 @@ namespace IxteTia.Aeternum {
 				else {
 					nodes.Add(nodes[0]);
 
-					int one = currentSegment - 2, two = currentSegment - 1, three = currentSegment, four = currentSegment + 1;
-					if(one < 0) one += nodes.Count - 1;
-					else if(one >= nodes.Count - 1) one -= nodes.Count - 1;
-					if(two < 0) two += nodes.Count - 1;
-					else if(two >= nodes.Count - 1) two -= nodes.Count - 1;
-					if(three < 0) three += nodes.Count - 1;
-					else if(three >= nodes.Count - 1) three -= nodes.Count - 1;
-					if(four < 0) four += nodes.Count - 1;
-					else if(four >= nodes.Count - 1) four -= nodes.Count - 1;
-					var vector = Vector2.CatmullRom(nodes[one], nodes[two], nodes[three], nodes[four], Easing.Transform(easing, Amount));
+					int prev = currentSegment - 2, current = currentSegment - 1, to = currentSegment, next = currentSegment + 1;
+					if(prev < 0) prev += nodes.Count - 1;
+					else if(prev >= nodes.Count - 1) prev -= nodes.Count - 1;
+					if(current < 0) current += nodes.Count - 1;
+					else if(current >= nodes.Count - 1) current -= nodes.Count - 1;
+					if(to < 0) to += nodes.Count - 1;
+					else if(to >= nodes.Count - 1) to -= nodes.Count - 1;
+					if(next < 0) next += nodes.Count - 1;
+					else if(next >= nodes.Count - 1) next -= nodes.Count - 1;
+					var vector = Vector2.CatmullRom(nodes[prev], nodes[current], nodes[to], nodes[next], Easing.Transform(easing, Amount));
 					nodes.RemoveAt(nodes.Count - 1);
 					return vector;
 				}
