@@ -56,7 +56,7 @@ namespace IxteTia.Aeternum
             {
                 Vector2 position = Vector2.Lerp(new Vector2(14.2f, 0.2f), anchor, (float)i / (orbCount - 1));
 
-                OrbLink chain = new OrbLink()
+                OrbLink link = new OrbLink()
                 {
                     Depth = -10 - i,
                     Position = position,
@@ -64,7 +64,7 @@ namespace IxteTia.Aeternum
                     Color = Color.Lerp(Color.White, Color.DarkSlateBlue, (float)i / (orbCount - 1))
                 };
 
-                orbchain.Add(chain);
+                orbchain.Add(link);
             }
         }
 
@@ -134,16 +134,16 @@ namespace IxteTia.Aeternum
             }
 
             // Apply Verlet Integration
-            foreach (OrbLink ch in orbchain)
+            foreach (OrbLink link in orbchain)
             {
-                float previousX = ch.X;
-                ch.X += 0.99f * ch.X - 0.99f * ch.Previous.X + ch.Acceleration.X * Scene.Elapsed * Scene.Elapsed;
+                float previousX = link.X;
+                link.X += 0.99f * link.X - 0.99f * link.Previous.X + link.Acceleration.X * Scene.Elapsed * Scene.Elapsed;
 
-                float previousY = ch.Y;
-                ch.Y += 0.99f * ch.Y - 0.99f * ch.Previous.Y + ch.Acceleration.Y * Scene.Elapsed * Scene.Elapsed;
+                float previousY = link.Y;
+                link.Y += 0.99f * link.Y - 0.99f * link.Previous.Y + link.Acceleration.Y * Scene.Elapsed * Scene.Elapsed;
 
-                ch.Previous.X = previousX;
-                ch.Previous.Y = previousY;
+                link.Previous.X = previousX;
+                link.Previous.Y = previousY;
             }
 
             // Apply constraints
