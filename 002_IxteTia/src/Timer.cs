@@ -1,5 +1,4 @@
 namespace IxteTia.Escapement {
-    using System;
     using Microsoft.Xna.Framework;
 
     public static class Timer {
