@@ -13,7 +13,7 @@ using Xunit;
 
 namespace IxteTia.Tests.Game
 {
-    // The built content (001_Aeternum/Content, through the pipeline writers) as the engine's readers load it into the game's ContentManager.
+    // The built content (Aeternum/Content, through the pipeline writers) as the engine's readers load it into the game's ContentManager.
     [Collection("Game")]
     public class ContentTests
     {
@@ -30,7 +30,7 @@ namespace IxteTia.Tests.Game
             while (!File.Exists(Path.Combine(root, "Aeternum.slnx")))
                 root = Path.GetDirectoryName(root);
             var pattern = new Regex(@"(?:Load<[\w.]+>\(\s*|const string \w+ = )(@?)""(\w+\\[^""]+)""");
-            var names = new[] { "001_Aeternum", "002_IxteTia" }
+            var names = new[] { "Aeternum", "IxteTia.Escapement" }
                 .SelectMany(d => Directory.EnumerateFiles(Path.Combine(root, d), "*.cs", SearchOption.AllDirectories))
                 .SelectMany(f => pattern.Matches(File.ReadAllText(f)))
                 .Select(m => m.Groups[1].Value == "@" ? m.Groups[2].Value : m.Groups[2].Value.Replace(@"\\", @"\"))
