@@ -233,7 +233,6 @@ namespace IxteTia.Aeternum
             Vector2[] waypoint;
 
             // Spawn the orb.
-
             waypoint = new Vector2[6];
 
             waypoint[0] = new Vector2(10.5f, +1.0f);
